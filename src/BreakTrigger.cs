@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class BreakTrigger : Trigger {
+    bool broken;
+
+    protected override bool CheckForActivate() {
+        // Fires only after BreakObject; broken is never cleared.
+        return broken;
+    }
+
+    protected override void Activate() {
+        isVisual = true;
+        Breakable breakable = GetComponent<Breakable>();
+    }
+
+    internal void BreakObject() {
+        broken = true;
+    }
+}

@@ -1,0 +1,131 @@
+using System.Collections.Generic;
+using Spine.Unity;
+using UnityEngine;
+
+public class StepperLibrary : MonoBehaviour
+{
+	[System.Serializable]
+	public class StepperObject
+	{
+		public string name;
+
+		public List<AudioClip> stepSounds = new List<AudioClip>();
+
+		public List<AudioClip> jumpSounds = new List<AudioClip>();
+
+		public List<AudioClip> landSounds = new List<AudioClip>();
+
+		public AudioClip slideSound;
+
+		public Transform particlePrefab;
+
+		public Transform slidePrefab;
+
+		[HideInInspector]
+		public ParticleSystem stepEmitter;
+
+		[HideInInspector]
+		public ParticleSystem poofEmitter;
+
+		[HideInInspector]
+		public ParticleSystem slideEmitter;
+
+		/// <summary>
+		/// The list must be non-empty; Random.Range's upper bound is exclusive, so every index is
+		/// valid.
+		/// </summary>
+		public AudioClip RandomStepSound()
+		{
+			return stepSounds[Random.Range(0, stepSounds.Count)];
+		}
+
+		public AudioClip RandomJumpSound()
+		{
+			return jumpSounds[Random.Range(0, jumpSounds.Count)];
+		}
+
+		public AudioClip RandomLandSound()
+		{
+			return landSounds[Random.Range(0, landSounds.Count)];
+		}
+	}
+
+	public static StepperLibrary sl;
+
+	public List<StepperObject> stepperPresets = new List<StepperObject>();
+
+	private bool particlesSet;
+
+	private void Start()
+	{
+		if (!sl)
+		{
+			sl = this;
+		}
+	}
+
+	/// <summary>
+	/// Emitters are built once, on the first frame the player exists, because they are parented to
+	/// the player.
+	/// </summary>
+	private void Update()
+	{
+		if (particlesSet)
+		{
+			return;
+		}
+		if (!NewPlayer.Instance)
+		{
+			return;
+		}
+		for (int i = 0; i < stepperPresets.Count; i++)
+		{
+			if ((bool)stepperPresets[i].particlePrefab)
+			{
+				CreateParticles(stepperPresets[i], (bool)stepperPresets[i].slidePrefab);
+			}
+		}
+		particlesSet = true;
+	}
+
+	private void CreateParticles(StepperObject s, bool makeSlideEmitter)
+	{
+		List<BoneFollower> list = new List<BoneFollower>();
+		List<GameObject> list2 = new List<GameObject>();
+		// Index 0 is always the step emitter and index 1 the slide emitter; the two lists stay
+		// aligned by index.
+		list.Add(s.particlePrefab.GetComponent<BoneFollower>());
+		list2.Add(Object.Instantiate(s.particlePrefab, NewPlayer.Instance.transform).gameObject);
+		list2[0].name = s.name + " Emitter";
+		if (makeSlideEmitter)
+		{
+			list.Add(s.slidePrefab.GetComponent<BoneFollower>());
+			list2.Add(Object.Instantiate(s.slidePrefab, NewPlayer.Instance.transform).gameObject);
+			list2[1].name = s.name + " Slide Emitter";
+		}
+		for (int i = 0; i < list.Count; i++)
+		{
+			// GetComponent here reads the prefab; if the prefab has no BoneFollower, one is added
+			// to the instance instead.
+			if (!list[i])
+			{
+				list[i] = (BoneFollower)list2[i].AddComponent(typeof(BoneFollower));
+			}
+			// Follows only the position of the "Base" bone, ignoring rotation, scale and flip, so
+			// the dust stays upright at the feet.
+			list[i].skeletonRenderer = NewPlayer.Instance.transform.Find("Spine GameObject (PeteSkeleton)").GetComponent<SkeletonRenderer>();
+			list[i].boneName = "Base";
+			list[i].followBoneRotation = false;
+			list[i].followZPosition = false;
+			list[i].followLocalScale = false;
+			list[i].followSkeletonFlip = false;
+		}
+		s.stepEmitter = list2[0].GetComponent<ParticleSystem>();
+		// The step prefab must have a child named "Step Poof Emitter".
+		s.poofEmitter = list2[0].transform.Find("Step Poof Emitter").GetComponent<ParticleSystem>();
+		if (makeSlideEmitter)
+		{
+			s.slideEmitter = list2[1].GetComponent<ParticleSystem>();
+		}
+	}
+}
