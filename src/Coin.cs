@@ -152,7 +152,7 @@ public class Coin : PhysicsBase {
             NewPlayer.Instance.anim.CollectEffect();
         }
         if (GetComponent<DialogueParser>() != null) {
-            GetComponent<DialogueParser>().EnterDialogue();
+            GetComponent<DialogueParser>().EnterDialogue(null);
         }
     }
 

@@ -513,7 +513,7 @@ public class PauseMenuFunctions : BaseMenuFunctions
     {
         Time.timeScale = 1;
         PlayerStats.Save();
-        LoadScene.Load("Title Screen", doNotDestroyOne: false, doNotDestroyTwo: false, changeMusic: true);
+        LoadScene.Load("Title Screen", false, false, true);
     }
 
     int Slide(int dir)

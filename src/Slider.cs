@@ -109,7 +109,7 @@ public class Slider : ButtonHandler
 
         if(onClick != null)
         {
-            onClick();
+            onClick.Invoke();
         }
 
         knob.localPosition = new Vector3(xPosArray[sliderPos], knob.localPosition.y, knob.localPosition.z);

@@ -389,6 +389,25 @@ namespace UnityEngine {
             return t.GetCustomAttribute<SerializableAttribute>() != null || typeof(Events.UnityEventBase).IsAssignableFrom(t);
         }
 
+        /// <summary>Gives serialized fields the values Unity's serializer gives them in a scene: ""
+        /// for strings, empty arrays and lists, and instances of serializable classes.</summary>
+        internal static void InitSerialized(object target, int depth = 0) {
+            for (Type t = target.GetType(); t != null && !IsStub(t) && t != typeof(object); t = t.BaseType) {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+                    if (f.IsInitOnly || !Serialized(f) || f.GetValue(target) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(target, "");
+                    else if (ft.IsArray) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                    else if (depth < 4 && !typeof(Object).IsAssignableFrom(ft) && ft.IsClass && ft.GetConstructor(Type.EmptyTypes) != null) {
+                        object inner = Activator.CreateInstance(ft);
+                        InitSerialized(inner, depth + 1);
+                        f.SetValue(target, inner);
+                    }
+                }
+            }
+        }
+
         static object CopyValue(object v, Dictionary<Object, Object> map, int depth) {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;

@@ -120,6 +120,7 @@ namespace UnityEngine {
                 }
             }
             Component c = (Component)Activator.CreateInstance(type, true);
+            Engine.InitSerialized(c);
             c.Attach(this);
             components.Add(c);
             Engine.Added(c);

@@ -1,0 +1,7 @@
+/// <summary>
+/// Down: pressed this frame and not the last. State: held.
+/// </summary>
+public enum ButtonState {
+    Down,
+    State
+}

@@ -1,0 +1,5 @@
+public interface InventoryItem {
+    void OnInstantiate();
+    void OnItemAdd();
+    void OnLoadGame();
+}
