@@ -222,6 +222,14 @@ namespace UnityEngine {
             }
         }
 
+        /// <summary>An array of the element type asked for, as Unity returns it.</summary>
+        internal static Object[] Typed(IEnumerable<Object> found, Type type) {
+            Object[] list = found.ToArray();
+            Array arr = Array.CreateInstance(type, list.Length);
+            Array.Copy(list, arr, list.Length);
+            return (Object[])arr;
+        }
+
         public static IEnumerable<Object> FindAll(Type type) {
             foreach (GameObject go in objects.ToArray()) {
                 if (go.destroyed) continue;

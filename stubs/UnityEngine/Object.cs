@@ -59,7 +59,7 @@ namespace UnityEngine {
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Engine.FindObjects(type, false).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray();
+        public static Object[] FindObjectsOfType(Type type) => Engine.Typed(Engine.FindObjects(type, false), type);
     }
 
     public sealed class GameObject : Object {

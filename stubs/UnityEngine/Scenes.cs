@@ -79,7 +79,7 @@ namespace UnityEngine {
             }
             return found.ToArray();
         }
-        public static Object[] FindObjectsOfTypeAll(Type type) => Engine.FindAll(type).ToArray();
+        public static Object[] FindObjectsOfTypeAll(Type type) => Engine.Typed(Engine.FindAll(type), type);
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindAll(typeof(T)).Cast<T>().ToArray();
         public static void UnloadUnusedAssets() { }
 
