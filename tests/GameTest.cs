@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -30,15 +32,28 @@ public abstract class GameTest : IDisposable {
         try { Directory.Delete(dataDir, true); } catch (IOException) { }
     }
 
+    static List<(FieldInfo field, object value)> initialStatics;
+
+    /// <summary>Gives every static field of the game the value it had when its type was first
+    /// initialized (collections as fresh copies), as a new run of the game would.</summary>
     protected static void ResetStatics(Assembly assembly) {
-        foreach (Type t in assembly.GetTypes()) {
-            if (t.IsGenericTypeDefinition || t.GetCustomAttribute<CompilerGeneratedAttribute>() != null) continue;
-            foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
-                if (f.IsLiteral || f.IsInitOnly) continue;
-                f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+        if (initialStatics == null) {
+            initialStatics = new List<(FieldInfo, object)>();
+            foreach (Type t in assembly.GetTypes()) {
+                if (t.IsGenericTypeDefinition || t.GetCustomAttribute<CompilerGeneratedAttribute>() != null) continue;
+                RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)) {
+                    if (!f.IsLiteral && !f.IsInitOnly) initialStatics.Add((f, Copy(f.GetValue(null))));
+                }
             }
-            t.TypeInitializer?.Invoke(null, null);
         }
+        foreach (var (field, value) in initialStatics) field.SetValue(null, Copy(value));
+    }
+
+    static object Copy(object value) {
+        if (value is Array a) return a.Clone();
+        if (value is ICollection && value.GetType().IsGenericType) return Activator.CreateInstance(value.GetType(), value);
+        return value;
     }
 
     /// <summary>Loads the scene as the game does at a start or a single scene switch.</summary>
