@@ -122,7 +122,7 @@ public class JellyBee : EnemyBase {
         }
 
         // SLOW DOWN THE HIT SPEED UNTIL BEE STABILISES
-        if (hitSpeed.x > 0.001 || hitSpeed.y > 0.001) {
+        if (Mathf.Abs(hitSpeed.x) > 0.001f || Mathf.Abs(hitSpeed.y) > 0.001f) {
             // Loses the fraction fixedDeltaTime each step; at 0.02 s steps, 2% per step.
             hitSpeed -= hitSpeed * Time.fixedDeltaTime;
         }
