@@ -452,7 +452,8 @@ namespace UnityEngine {
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
-            return co;
+            // Unity hands back null for a coroutine that ran to its end without yielding.
+            return co.done ? null : co;
         }
 
         static void Advance(Coroutine co) {
