@@ -171,9 +171,8 @@ public class DrSmileBoss : BossBase {
   {
     rotator.SetInteger(ROTATION, 0);
     room.SetInteger(PHASE, 5);
-    // The same reappear position is used as a local position and as an offset for the hover focus.
     transform.localPosition = new Vector3(reappearPosition.x, reappearPosition.y, transform.position.z);
-    focus = transform.position + (Vector3)reappearPosition;
+    focus = transform.position;
     // Death always flips the scene, whether or not it was already flipped.
     FlipEverything();
     NewPlayer.Instance.giveFinalSong = true;
@@ -338,7 +337,7 @@ public class DrSmileBoss : BossBase {
     isFlipped = true;
     yield return new WaitForSeconds(vanishDuration);
     transform.localPosition = new Vector3(reappearPosition.x, reappearPosition.y, transform.position.z);
-    focus = transform.position + (Vector3)reappearPosition;
+    focus = transform.position;
     // Reappears. Should be entirely resettable at this point
     animator.SetBool(DISAPPEAR, false);
     hurtBox.enabled = true;
