@@ -141,9 +141,7 @@ public class SnakeBoss : BossBase {
         // A strike that misses the player leaves the snake stuck before it can recover.
         bool stuck = !over;
         if (stuck) {
-            // Integer division: currentPhase/attacksPerPhase.Count is 0 for every valid phase, so
-            // the stuck time stays stuckFor.
-            yield return new WaitForSeconds(stuckFor - (currentPhase/attacksPerPhase.Count));
+            yield return new WaitForSeconds(stuckFor - ((float)currentPhase/attacksPerPhase.Count));
             animator.SetBool("Attacking", false);
             advanceRoutine = false;
             while (!advanceRoutine) yield return null;
