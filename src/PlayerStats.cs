@@ -644,8 +644,7 @@ public class PlayerStats : MonoBehaviour
             }
         }
         for (int i = 0; i < Instance.inventory.Count; ++i) {
-            // Substring search, so "!!key" also matches a prefabbed "keyring".
-            if (input.IndexOf("!!" + Instance.inventory[i]) > -1) {
+            if (Array.IndexOf(input.Split(','), "!!" + Instance.inventory[i]) > -1) {
                 Instance.prefabbedItems.Add(Instance.inventory[i]);
                 string itemPath = "PrefabItems/" + Instance.inventory[i];
                 // Needs a prefab at Resources/PrefabItems/<item name>.
