@@ -183,7 +183,7 @@ public class ScreenBox : MonoBehaviour
 		foreach (object obj in t)
 		{
 			Transform transform = (Transform)obj;
-			if (t is RectTransform)
+			if (transform is RectTransform)
 			{
 				continue;
 			}
