@@ -89,7 +89,7 @@ public class ScreenBox : MonoBehaviour
 		// never exceeds the box.
 		if (vector.x > this.width)
 		{
-			this.camOrtho = this.height / 2f * Camera.main.aspect;
+			this.camOrtho = this.width / 2f / Camera.main.aspect;
 			vector = CameraMovement.c.OrthoSize(this.camOrtho);
 		}
 		if (vector.y > this.height)
