@@ -313,8 +313,9 @@ public class WaterPhysics : MonoBehaviour, ITriggerable {
 
     private IEnumerator ChangeLevel(float time, int dir) {
         float splashTime = 0;
-        // Draining (dir 1) drops the surface until bottom reaches -height; filling (dir -1) raises
-        // it until bottom reaches 0. bottom moves opposite to the surface so the bed stays put.
+        // dir 1 (DrainWater) raises the surface until bottom reaches -height; dir -1 (FillWater,
+        // which OnTrigger calls) lowers it until bottom reaches 0. bottom moves opposite to the
+        // surface so the bed stays put.
         while ((bottom < 0 && dir == -1) || (bottom > -height && dir == 1)) {
             float interval = height / time * Time.deltaTime * dir;
             //move water level
