@@ -100,7 +100,7 @@ public class MenuHandler : MonoBehaviour
         }
         buttons.Sort();
         if (buttons.Count > 0)
-            index = Mathf.Clamp(index, 0, buttons.Count);
+            index = Mathf.Clamp(index, 0, buttons.Count - 1);
     }
 
     public void SetButtons(bool on)
