@@ -37,7 +37,7 @@ namespace UnityEngine.SceneManagement {
         public static void LoadScene(int buildIndex) => LoadScene(Engine.BuildScenes[buildIndex]);
         public static void LoadScene(string sceneName, LoadSceneMode mode) {
             var op = LoadSceneAsync(sceneName, mode);
-            op.framesLoading = 3;
+            op.framesLoading = 1; // Unity loads it in the next frame, after this frame's Destroy calls have run
         }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int buildIndex) => LoadSceneAsync(Engine.BuildScenes[buildIndex]);
