@@ -561,10 +561,10 @@ public class PlayerStats : MonoBehaviour
         float eff = 1f;
         float mus = 1f;
         if (dat[0].Length > 0) {
-            float.TryParse(dat[0], out eff);
+            eff = float.TryParse(dat[0], out eff) ? eff : 1f;
         }
         if (dat.Length > 1 && dat[1].Length > 0) {
-            float.TryParse(dat[1], out mus);
+            mus = float.TryParse(dat[1], out mus) ? mus : 1f;
         }
         AudioPool.effectsVolume = eff;
         AudioPool.musicVolume = mus;
