@@ -202,4 +202,68 @@ public class SaveTests : GameTest {
         Assert.Equal(new[] { "sword" }, PlayerStats.Instance.inventory);
         NoErrors();
     }
+
+    [Fact]
+    public void ADamagedVolumeReadsAsFull_ADamagedFileAsEmptySlots_AShortSlotStartsANewGame() {
+        string file = Application.dataPath + "/data.sav";
+        File.WriteAllText(file, InnocentFile.Frown("loud,~null~null~null"));
+        Load(GameScenes.TitleScene);
+        Assert.Equal(new[] { 1f, 1f }, new[] { AudioPool.effectsVolume, AudioPool.musicVolume });
+
+        NewRun();
+        File.WriteAllText(file, "#damaged#");
+        Load(GameScenes.TitleScene);
+        Engine.Seconds(2.2f);
+        Press(KeyCode.Return);
+        Engine.Seconds(0.8f);
+        Assert.All(Object.FindObjectOfType<ChooseGameMenuFunctions>().mh.buttons, b => Assert.True(b.transform.Find("Empty").gameObject.activeSelf));
+
+        NewRun();
+        File.WriteAllText(file, InnocentFile.Frown("1.0,1.0~000000|sword|||2,00,2.6,23.06~null~null"));
+        Load(GameScenes.TitleScene);
+        Engine.Seconds(2.2f);
+        Object.FindObjectOfType<MainMenuFunctions>().StartGame(0);
+        Until(() => Active == GameScenes.FirstLevel);
+        Engine.Step();
+        Assert.Equal(GameScenes.StartPos, (Vector2)NewPlayer.Instance.transform.position);
+        Assert.Empty(PlayerStats.Instance.inventory);
+        Assert.False(NewPlayer.Instance.hasSword);
+        NoErrors();
+    }
+
+    static void KioskLevel() {
+        Load(GameScenes.FirstLevel);
+        Engine.Build(() => GameScenes.Add<OldInputHandler>(GameScenes.Go("Old Input")));
+        Engine.Step();
+    }
+
+    [Fact]
+    public void J11_OldInputHandlerRestartsOnCtrlSpaceTwoIdleMinutesOrHeldStart_EscapeQuits() {
+        KioskLevel();
+        Input.SetKey(KeyCode.LeftControl, true);
+        Press(KeyCode.Space);
+        Input.SetKey(KeyCode.LeftControl, false);
+        Until(() => Active == GameScenes.TitleScene, 1);
+
+        KioskLevel();
+        Input.SetJoysticks("Pad");
+        Input.SetAxis("A", 1);
+        Engine.Step();
+        Input.SetAxis("A", 0);
+        Engine.Seconds(119f, 1 / 45f);
+        Assert.Equal(GameScenes.FirstLevel, Active);
+        Until(() => Active == GameScenes.TitleScene, 2);
+
+        KioskLevel();
+        Input.SetAxis("Start", 1);
+        Engine.Seconds(2.9f);
+        Assert.Equal(GameScenes.FirstLevel, Active);
+        Until(() => Active == GameScenes.TitleScene, 1);
+        Input.SetAxis("Start", 0);
+
+        KioskLevel();
+        Press(KeyCode.Escape);
+        Assert.True(Engine.QuitRequested);
+        NoErrors();
+    }
 }
