@@ -110,6 +110,10 @@ public class PlayerStats : MonoBehaviour
         }
     }
     #endregion
+    void Awake()
+    {
+        inGameStartTime = (int)Time.time;
+    }
     #region NPC Talk
     /// <summary>
     /// Unknown names are registered with 0, so reading also adds an entry.
