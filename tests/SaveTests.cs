@@ -266,4 +266,22 @@ public class SaveTests : GameTest {
         Assert.True(Engine.QuitRequested);
         NoErrors();
     }
+
+    [Fact]
+    public void SavedPlayTimeCountsOnlyTimeInTheGame() {
+        Load(GameScenes.TitleScene);
+        Engine.Seconds(2.2f);
+        Object.FindObjectOfType<MainMenuFunctions>().StartGame(0);
+        Until(() => Active == GameScenes.FirstLevel);
+        Engine.Seconds(30f);
+        GameMaster.Instance.pauseHandler.ExitToMainMenu();
+        Assert.InRange(int.Parse(Slot(0)[5].Split(',')[1]), 30, 31);
+        Until(() => Active == GameScenes.TitleScene);
+        Engine.Seconds(2.2f);
+        Object.FindObjectOfType<MainMenuFunctions>().StartGame(0);
+        Until(() => Active == GameScenes.FirstLevel);
+        PlayerStats.Save();
+        Assert.InRange(int.Parse(Slot(0)[5].Split(',')[1]), 30, 31);
+        NoErrors();
+    }
 }
