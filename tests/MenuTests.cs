@@ -21,7 +21,9 @@ public class MenuTests : GameTest {
         Load(GameScenes.TitleScene);
         Engine.Seconds(0.6f);
         Assert.True(AudioPool.IsPlaying("ambience1") && AudioPool.IsPlaying("ambience2") && !AudioPool.IsPlaying("music"));
-        Engine.Seconds(2.6f);
+        Engine.Seconds(0.9f);
+        Assert.InRange(Source("Music").volume, 0.1f, 0.4f);
+        Engine.Seconds(1.7f);
         Assert.Equal(1f, Source("Music").volume, 3);
         AudioPool.musicVolume = 0.5f;
         AudioPool.effectsVolume = 0.2f;
@@ -240,8 +242,8 @@ public class MenuTests : GameTest {
         Assert.True(overlay.activeSelf);
         Engine.Seconds(1f);
         Assert.True(confirm.gameObject.activeSelf);
-        Press(KeyCode.Return);
-        Assert.False(overlay.activeSelf || GameMaster.Instance.isPaused);
+        Press(KeyCode.Escape);
+        Assert.False(overlay.activeSelf || GameMaster.Instance.isPaused || GameMaster.Instance.pauseMenu.activeSelf);
         Engine.Seconds(0.5f);
         Assert.False(overlay.activeSelf);
         NoErrors();
