@@ -492,8 +492,9 @@ namespace UnityEngine {
             }
         }
 
+        /// <summary>As Unity documents, only a coroutine running on this behaviour is stopped.</summary>
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine co) {
-            if (co == null) return;
+            if (co == null || !ReferenceEquals(co.owner, owner)) return;
             co.done = true;
             coroutines.Remove(co);
         }
