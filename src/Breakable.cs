@@ -196,7 +196,7 @@ public class Breakable : Attackable
             // With a single particle still playing, the new hit shows nothing rather than
             // restarting it.
             if (hitParticles.Count < 2) { return; }
-            StopCoroutine(hitRoutines[hitPointer]);
+            GameMaster.Instance.StopCoroutine(hitRoutines[hitPointer]);
             hitParticles[hitPointer].SetActive(false);
         }
 
