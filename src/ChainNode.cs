@@ -230,7 +230,7 @@ public class ChainNode : PhysicsBase {
 		fruit.transform.localScale = new Vector3(width / ppu, height / ppu, 1f);
 		
 		
-		SpriteRenderer s = fruit.GetComponentInChildren<SpriteRenderer>();
+		SpriteRenderer s = fruit.GetComponentInChildren<SpriteRenderer>(true);
 		s.sprite = sr.sprite;
 		s.color = Color.white;
 		s.transform.localScale = new Vector3(ppu / width,
