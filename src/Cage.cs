@@ -7,7 +7,7 @@ public class Cage : Breakable {
         // An already freed bird is not added again and the cage is left unbroken.
         if(Bird.Instance.free)
             return;
-        PlayerStats.Instance.AddItem("Bird", Bird.Instance);
+        PlayerStats.Instance.AddItem("Bird", (InventoryItem)Bird.Instance, false);
 
         base.BreakObject(hit);
     }
