@@ -41,6 +41,7 @@ public class RandomAnim : Trigger
             }
             // Half the camera's visible width. For example, size 5 at 16:9 gives about 8.89.
             triggerRange = cam.orthographicSize * cam.aspect;
+            tRangeSqr = triggerRange * triggerRange;
         }
     }
 
