@@ -128,7 +128,7 @@ public class MechanicsTests : GameTest {
         Engine.Seconds(5.5f);
         Assert.False(fruitNode.fruit.gameObject.activeSelf);
         Assert.False(box.enabled || box.GetComponent<SpriteRenderer>().enabled);
-        Assert.True(mushroom.triggers.Contains("launch"));
+        Assert.Contains("launch", mushroom.triggers);
         Engine.Seconds(8);
         Assert.Equal(4, line.positionCount);
         Assert.True(fruitNode.sr.enabled);
@@ -146,7 +146,6 @@ public class MechanicsTests : GameTest {
             Add<Bouncer>(pad, "bounceSounds", new List<AudioClip> { boing });
         });
         Assert.True(Walk(KeyCode.RightArrow, () => Playing(boing)));
-        Assert.True(Playing(boing));
         Assert.True(Until(() => P.transform.position.y > StartPos.y + 3.3f, 2));
         NoErrors();
     }
@@ -322,6 +321,7 @@ public class MechanicsTests : GameTest {
         Assert.Equal(.5f, fatty.playerDrag);
         Assert.Equal(fall, fatty.persistentForce.y);
         Assert.True(coats[1].activeSelf && !coats[0].activeSelf && !fatty.canBeEaten);
+        Assert.True(Walk(KeyCode.RightArrow, () => P.velocity.x < .03f, .5f));
         Assert.True(Walk(KeyCode.RightArrow, () => fatty.playerDrag == 0));
         Assert.True(Walk(KeyCode.RightArrow, () => fatty.persistentForce.y != fall, 8));
         Assert.Equal(.75f, fatty.persistentForce.y);
