@@ -47,6 +47,11 @@ public class DialogueItemTests : GameTest {
         return Add<Bird>(go, "frames", new[] { Blank("Bird") }, "animSpeed", 0.1f, "trail", go.AddComponent<TrailRenderer>());
     }
 
+    static Cage Cage(GameObject go) {
+        go.AddComponent<SpriteRenderer>();
+        return Add<Cage>(go, "mask", LayerMask.GetMask("Ground", "Platform"));
+    }
+
     static GameObject Keyring(GameObject go) {
         go.AddComponent<SpriteRenderer>();
         Add<BasicItem>(go);
@@ -136,12 +141,9 @@ public class DialogueItemTests : GameTest {
     public void BirdFreedFromCageFollowsAndCarries() {
         LoadLevel();
         Bird bird = null;
-        Cage cage = null;
         Build(() => {
             bird = NewBird(At("Bird", 1.2f, 1));
-            GameObject go = At("Cage", 1.2f);
-            go.AddComponent<SpriteRenderer>();
-            cage = Add<Cage>(go, "mask", LayerMask.GetMask("Ground", "Platform"));
+            Cage(At("Cage", 1.2f));
         });
         Stats.AddItem("sword");
         Press(KeyCode.X, 5);
@@ -176,34 +178,37 @@ public class DialogueItemTests : GameTest {
         AnimationTrigger pedestal = null;
         GameObject keyring = null;
         Build(() => {
-            bird = NewBird(At("Bird", 6, 1));
+            bird = NewBird(At("Bird", 1.2f, 1));
+            Cage(At("Cage", 1.2f));
             Engine.RegisterPrefab("PrefabItems/Bird", NewBird(Go("Bird")).gameObject);
             Engine.RegisterPrefab("PrefabItems/keyring", Keyring(Go("Keyring")));
-            pedestal = Animated<AnimationTrigger>(At("Pedestal", 1));
+            pedestal = Animated<AnimationTrigger>(At("Pedestal", -1));
             Add<ItemTrigger>(pedestal.gameObject, "itemToAdd", "key", "triggerRange", 2f);
-            keyring = Keyring(At("Keyring", -3));
+            keyring = Keyring(At("Keyring", -4));
             Talker(keyring, "Keyring");
             Add<InventoryTrigger>(keyring);
         });
-        // As breaking its cage does.
-        Stats.AddItem("Bird", (InventoryItem)bird, true);
+        Stats.AddItem("sword");
+        Press(KeyCode.X, 5);
+        NewPlayer.Instance.Teleport(StartPos + new Vector2(-1, 0));
+        Engine.Step();
         Press(KeyCode.Space);
         Assert.Contains("key", Stats.inventory);
         Assert.True(pedestal.anim.GetBool("Active"));
 
-        NewPlayer.Instance.Teleport(StartPos + new Vector2(-2.5f, 0));
+        NewPlayer.Instance.Teleport(StartPos + new Vector2(-3.5f, 0));
         Engine.Step();
         Talk();
         Choose();
         Until(() => bird.carriedObject);
         Assert.Equal(keyring.transform, bird.carriedObject);
-        Assert.Equal("!!Bird,key,!!keyring", SaveAtSavePoint().Split('|')[1]);
+        Assert.Equal("sword,!!Bird,key,!!keyring", SaveAtSavePoint().Split('|')[1]);
 
-        // Continuing the slot from the title.
+        // Continuing the slot from the title; the freed bird comes back from PrefabItems too.
         PlayerStats.Load(true);
         Engine.Step();
         Until(() => Bird.Instance && Bird.Instance.carriedObject);
-        Assert.Equal(new[] { "Bird", "key", "keyring" }, Stats.inventory);
+        Assert.Equal(new[] { "sword", "Bird", "key", "keyring" }, Stats.inventory);
         Assert.True(Bird.Instance.free);
         Assert.StartsWith("Keyring", Bird.Instance.carriedObject.name);
         NoErrors();
