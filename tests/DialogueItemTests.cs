@@ -85,7 +85,11 @@ public class DialogueItemTests : GameTest {
         LoadLevel();
         DialogueParser npc = null;
         Build(() => npc = Talker(At("Test NPC", 1), "TestNPC").GetComponent<DialogueParser>());
-        Talk();
+        Press(KeyCode.Space);
+        Engine.Steps(10);
+        Assert.StartsWith("Hello!", Say);
+        Assert.True(Say.Length < 20);
+        Engine.Seconds(1.5f);
         Assert.Equal("Hello! I lost my key somewhere around here.", Say);
         Assert.Equal(new[] { "Can I help?", "Goodbye." }, DialogueHandler.dh.choiceBox.Take(2).Select(t => t.text));
         Press(KeyCode.DownArrow);
