@@ -170,7 +170,7 @@ namespace UnityEngine {
             foreach (MonoBehaviour mb in go.components.OfType<MonoBehaviour>().ToArray()) Call(mb, name);
         }
 
-        static void Report(Object where, string what, Exception e) {
+        internal static void Report(Object where, string what, Exception e) {
             string text = e.GetType().Name + " in " + where?.name + "." + what + ": " + e.Message + "\n" + e.StackTrace;
             Errors.Add(text);
             Console.Error.WriteLine(text);

@@ -48,7 +48,11 @@ namespace UnityEngine.SceneManagement {
         }
 
         internal static void RaiseLoaded(string name, bool additive) {
-            sceneLoaded?.Invoke(new Scene(name), additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+            if (sceneLoaded == null) return;
+            foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList()) {
+                try { handler(new Scene(name), additive ? LoadSceneMode.Additive : LoadSceneMode.Single); }
+                catch (Exception e) { Engine.Report(handler.Target as Object, "sceneLoaded", e); }
+            }
         }
     }
 
