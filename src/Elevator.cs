@@ -208,7 +208,7 @@ public class Elevator : Springer, ITriggerable {
 		}
 		// This interpolates between the last two physics positions by the fraction of time elapsed
 		// since the last fixed step.
-		transform.position = Vector3.Lerp(prevPos, nextPos, (Time.time - Time.fixedTime) / Time.deltaTime);
+		transform.position = Vector3.Lerp(prevPos, nextPos, (Time.time - Time.fixedTime) / Time.fixedDeltaTime);
 		GearRotation();
 		EmitParticles();
 	}
