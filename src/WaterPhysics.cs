@@ -313,8 +313,8 @@ public class WaterPhysics : MonoBehaviour, ITriggerable {
 
     private IEnumerator ChangeLevel(float time, int dir) {
         float splashTime = 0;
-        // Draining (dir 1) drops the surface until bottom reaches -height; filling (dir -1) raises
-        // it until bottom reaches 0. bottom moves opposite to the surface so the bed stays put.
+        // dir 1 raises the surface until bottom reaches -height (full); dir -1, which FillWater
+        // passes, lowers it until bottom reaches 0 (empty). bottom moves opposite to the surface.
         while ((bottom < 0 && dir == -1) || (bottom > -height && dir == 1)) {
             float interval = height / time * Time.deltaTime * dir;
             //move water level
