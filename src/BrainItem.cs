@@ -50,7 +50,7 @@ public class BrainItem : DialogueParser {
 			// spot before this one is carried.
 			if(Bird.Instance.carriedObject && Bird.Instance.carriedObject.Find("BrainHookDialogue") && Bird.Instance.carriedObject.GetComponentInChildren<BrainItem>()) {
 				BrainItem p = Bird.Instance.carriedObject.gameObject.transform.Find("BrainHookDialogue").GetComponent<BrainItem>();
-				Bird.Instance.RemoveObject();
+				Bird.Instance.RemoveObject(false);
 				p.Reset();
 
 				Debug.Log("Remove object");
