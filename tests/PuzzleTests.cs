@@ -378,4 +378,85 @@ public class PuzzleTests : GameTest {
         Assert.Contains("Hit", radio.triggers);
         NoErrors();
     }
+
+    BrainItem[] brains;
+    Cauldron cauldron;
+    Animator pot, potion;
+
+    void BuildPotion() {
+        Level();
+        brains = new BrainItem[3];
+        Engine.Build(() => {
+            GameObject bird = Go("Bird");
+            bird.transform.position = StartPos + Vector2.up;
+            bird.AddComponent<SpriteRenderer>();
+            Add<Bird>(bird, "free", true, "frames", new[] { Blank("Bird") }, "animSpeed", 0.1f, "trail", bird.AddComponent<TrailRenderer>(), "rootOffset", new Vector2(-0.75f, 0.75f));
+            var types = new[] { Cauldron.BrainType.Testogina, Cauldron.BrainType.Septiss, Cauldron.BrainType.LipflinPin };
+            for (int i = 0; i < 3; i++) {
+                GameObject brain = Obj("Brain " + i, new Vector2(-4 - 3 * i, FloorTop + 0.3f));
+                brain.AddComponent<SpriteRenderer>();
+                GameObject hook = Obj("BrainHookDialogue", brain.transform.position, brain.transform);
+                brains[i] = Add<BrainItem>(hook, "filePath", "PotionBrain", "brainObject", brain.transform, "brainType", types[i]);
+                Add<DialogueTrigger>(hook, "range", 1f);
+            }
+            GameObject c = Obj("Cauldron", new Vector2(-14, StartPos.y));
+            pot = c.AddComponent<Animator>();
+            GameObject p = Obj("Potion", new Vector2(-14, 26));
+            potion = p.AddComponent<Animator>();
+            DialogueParser beaker = Add<DialogueParser>(Obj("Beaker", new Vector2(-16, StartPos.y)), "filePath", "TestNPC");
+            cauldron = Add<Cauldron>(c, "filePath", "PotionCauldron", "anim", pot, "animTrigger", Add<AnimationTrigger>(p),
+                "dropTime", 0.5f, "dropStart", new Vector2(0, 3), "xRange", 0.2f, "beakerDialogue", beaker,
+                "recipe", new List<Cauldron.BrainType> { Cauldron.BrainType.Septiss, Cauldron.BrainType.LipflinPin },
+                "allBrainItems", brains.ToList());
+            Add<DialogueTrigger>(c, "range", 1.5f);
+            Add<CauldronAnimCalls>(Obj("Cauldron Graphic", c.transform.position, c.transform), "cauldron", cauldron);
+        });
+        Engine.Step();
+    }
+
+    [Fact]
+    public void BrainsInCauldronMakePotionOrExplode() {
+        BuildPotion();
+        Transform wrong = brains[0].transform.parent;
+        Vector3 home = wrong.position;
+        for (int i = 0; i < 3; i++) {
+            WalkTo(brains[i].transform.position.x);
+            Press(KeyCode.Space);
+            Engine.Seconds(3);
+            Assert.Equal(brains[i].transform.parent, Bird.Instance.carriedObject);
+            WalkTo(-14);
+            Press(KeyCode.Space);
+            Engine.Seconds(3);
+            Assert.Null(Bird.Instance.carriedObject);
+            Assert.Equal(i == 0, pot.triggers.Contains("Wrong"));
+            Assert.Equal(i == 2, PlayerStats.Instance.GetItem("CorrectPotion"));
+            if (i == 0) {
+                Assert.NotEqual(home, wrong.position);
+                cauldron.GetComponentInChildren<CauldronAnimCalls>().WrongExplosion();
+                pot.ResetTrigger("Wrong");
+                Assert.Equal(home, wrong.position);
+                Assert.True(brains[0].GetComponent<DialogueTrigger>().enabled);
+            }
+        }
+        Assert.True(potion.GetBool("Active"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void TakingAnotherBrainReturnsTheCarriedOne() {
+        BuildPotion();
+        Transform first = brains[0].transform.parent;
+        Vector3 home = first.position;
+        WalkTo(home.x);
+        Press(KeyCode.Space);
+        Engine.Seconds(3);
+        WalkTo(brains[1].transform.position.x);
+        Press(KeyCode.Space);
+        Engine.Seconds(3);
+        Assert.Equal(brains[1].transform.parent, Bird.Instance.carriedObject);
+        Assert.True(first);
+        Assert.Equal(home, first.position);
+        Assert.True(brains[0].GetComponent<DialogueTrigger>().enabled);
+        NoErrors();
+    }
 }
