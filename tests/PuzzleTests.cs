@@ -30,6 +30,38 @@ public class PuzzleTests : GameTest {
 
     static Vector2 Swing => StartPos + Vector2.right;
 
+    static void WalkTo(float x) {
+        KeyCode key = x > P.transform.position.x ? KeyCode.RightArrow : KeyCode.LeftArrow;
+        Input.SetKey(key, true);
+        for (int i = 0; i < 600 && Mathf.Abs(P.transform.position.x - x) > 0.3f; i++) Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Seconds(0.5f);
+    }
+
+    static void Face(int dir) {
+        KeyCode key = dir < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+        while (P.isAttacking) Engine.Step();
+        Input.SetKey(key, true);
+        for (int i = 0; i < 60 && P.faceDir != dir; i++) Engine.Step();
+        Input.SetKey(key, false);
+        Engine.Seconds(0.3f);
+    }
+
+    static AnimValue Trig(string name) => new AnimValue { valueName = name, type = AnimValue.valueType.Trigger };
+
+    static bool Playing(AudioClip c) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == c && a.isPlaying);
+
+    static Array Nested(string type, int n, Func<int, object[]> fields) {
+        Type t = typeof(PianoHandler).GetNestedType(type, BindingFlags.NonPublic);
+        Array a = Array.CreateInstance(t, n);
+        for (int i = 0; i < n; i++) {
+            object o = Activator.CreateInstance(t);
+            Set(o, fields(i));
+            a.SetValue(o, i);
+        }
+        return a;
+    }
+
     [Fact]
     public void LeverLaunchesElevatorRidersToTheTop() {
         Level();
@@ -43,7 +75,7 @@ public class PuzzleTests : GameTest {
             Add<ElevatorActivate>(go, "elevator", lift, "setToTopTrigger", true);
             lever = AddLever(Swing, go);
         });
-        CameraMovement.onScreenTransition();
+        CameraMovement.onScreenTransition(); // the camera enters the lift's screen
         Engine.Seconds(1);
         Press(KeyCode.X);
         Assert.Equal(1, lever.GetComponent<Animator>().GetInteger("Direction"));
@@ -75,7 +107,7 @@ public class PuzzleTests : GameTest {
     }
 
     [Fact]
-    public void LeverChangesWaterLevel() {
+    public void LeverEmptiesThenRefillsWater() {
         Level();
         WaterPhysics water = null;
         Engine.Build(() => {
@@ -93,14 +125,6 @@ public class PuzzleTests : GameTest {
         Engine.Seconds(2);
         Assert.Equal(FloorTop + 3, water.transform.position.y, 0.1);
         NoErrors();
-    }
-
-    static void WalkTo(float x) {
-        KeyCode key = x > P.transform.position.x ? KeyCode.RightArrow : KeyCode.LeftArrow;
-        Input.SetKey(key, true);
-        while (Mathf.Abs(P.transform.position.x - x) > 0.3f) Engine.Step();
-        Input.SetKey(key, false);
-        Engine.Seconds(0.5f);
     }
 
     [Fact]
@@ -144,8 +168,6 @@ public class PuzzleTests : GameTest {
         NoErrors();
     }
 
-    static AnimValue Trig(string name) => new AnimValue { valueName = name, type = AnimValue.valueType.Trigger };
-
     [Fact]
     public void DoorbellSequenceOpensMegaDoorElseTrapdoor() {
         Level();
@@ -183,7 +205,7 @@ public class PuzzleTests : GameTest {
         Assert.Contains("Doorbell", button.triggers);
         Assert.Contains("Open", mega.triggers);
         Assert.True(P.disabled);
-        mega.GetComponent<MegaDoorTeleporter>().TeleportPlayer();
+        mega.GetComponent<MegaDoorTeleporter>().TeleportPlayer(); // the door animation's event
         Assert.False(P.disabled);
         Assert.Equal(P.transform.position, follower.transform.position);
         NoErrors();
@@ -230,17 +252,6 @@ public class PuzzleTests : GameTest {
         NoErrors();
     }
 
-    static Array Nested(string type, int n, Func<int, object[]> fields) {
-        Type t = typeof(PianoHandler).GetNestedType(type, BindingFlags.NonPublic);
-        Array a = Array.CreateInstance(t, n);
-        for (int i = 0; i < n; i++) {
-            object o = Activator.CreateInstance(t);
-            Set(o, fields(i));
-            a.SetValue(o, i);
-        }
-        return a;
-    }
-
     [Fact]
     public void PianoSongsOpenChestsAndFinalSongRunsCutscene() {
         Level();
@@ -270,7 +281,7 @@ public class PuzzleTests : GameTest {
             }
             GameObject fire = Go("Firework");
             Add<Firework>(fire);
-            Engine.RegisterPrefab("Firework", fire);
+            Engine.MarkAsset(fire);
             int controls = Enum.GetValues(typeof(InputHandler.ControlType)).Length;
             Add<PianoHandler>(ui, "notes", notes, "keys", keys, "backButton", Add<Image>(Go("Back", ui.transform, true)),
                 "firePrefab", fire, "finalSongCutscene", final, "safeCheck", "gggg",
@@ -282,7 +293,7 @@ public class PuzzleTests : GameTest {
         Press(KeyCode.Space);
         Assert.True(PianoHandler.pianoActive);
         foreach (KeyCode k in new[] { KeyCode.A, KeyCode.B }) Press(k);
-        Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.clip == notes[1] && a.isPlaying);
+        Assert.True(Playing(notes[1]));
         Press(KeyCode.C);
         Engine.Step();
         Assert.False(PianoHandler.pianoActive || PlayerStats.inDialogue);
@@ -304,15 +315,6 @@ public class PuzzleTests : GameTest {
         Assert.True(GameMaster.Instance.playingCutscene);
         Assert.Contains("ComaKing", Steamworks.SteamUserStats.Unlocked);
         NoErrors();
-    }
-
-    static void Face(int dir) {
-        KeyCode key = dir < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
-        while (P.isAttacking) Engine.Step();
-        Input.SetKey(key, true);
-        do Engine.Step(); while (P.faceDir != dir);
-        Input.SetKey(key, false);
-        Engine.Seconds(0.3f);
     }
 
     [Fact]
@@ -350,8 +352,6 @@ public class PuzzleTests : GameTest {
         Assert.True(door.GetBool("Active"));
         NoErrors();
     }
-
-    static bool Playing(AudioClip c) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == c && a.isPlaying);
 
     [Fact]
     public void RadioLeftOnRightSpeedWakesJellyBees() {
@@ -432,7 +432,7 @@ public class PuzzleTests : GameTest {
             Assert.Equal(i == 2, PlayerStats.Instance.GetItem("CorrectPotion"));
             if (i == 0) {
                 Assert.NotEqual(home, wrong.position);
-                cauldron.GetComponentInChildren<CauldronAnimCalls>().WrongExplosion();
+                cauldron.GetComponentInChildren<CauldronAnimCalls>().WrongExplosion(); // Wrong's animation event
                 pot.ResetTrigger("Wrong");
                 Assert.Equal(home, wrong.position);
                 Assert.True(brains[0].GetComponent<DialogueTrigger>().enabled);
