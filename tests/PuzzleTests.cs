@@ -63,9 +63,9 @@ public class PuzzleTests : GameTest {
     }
 
     [Fact]
-    public void LeverLaunchesElevatorRidersToTheTop() {
+    public void LeversLaunchElevatorAndMoveWater() {
         Level();
-        Elevator lift = null; Lever lever = null;
+        Elevator lift = null; Lever lever = null; WaterPhysics water = null;
         Engine.Build(() => {
             GameObject go = Obj("Elevator", new Vector2(StartPos.x, FloorTop - 0.25f));
             go.layer = LayerMask.NameToLayer("Ground");
@@ -74,6 +74,11 @@ public class PuzzleTests : GameTest {
             lift = Add<Elevator>(go, "topY", 30f, "bottomY", FloorTop - 0.25f, "autoDrop", true);
             Add<ElevatorActivate>(go, "elevator", lift, "setToTopTrigger", true);
             lever = AddLever(Swing, go);
+            GameObject w = Obj("Water", new Vector2(10, FloorTop + 3));
+            w.AddComponent<MeshFilter>();
+            w.AddComponent<MeshRenderer>();
+            water = Add<WaterPhysics>(w, "width", 4f, "height", 3f, "changeLevelSpeed", 1f);
+            AddLever(Swing, w);
         });
         CameraMovement.onScreenTransition(); // the camera enters the lift's screen
         Engine.Seconds(1);
@@ -95,6 +100,7 @@ public class PuzzleTests : GameTest {
         Assert.True(top > 32);
         Assert.True(lift.allowTop && !lift.allowBottom);
         Engine.Seconds(2);
+        Assert.Equal(FloorTop, water.transform.position.y, 0.1);
         Press(KeyCode.Z);
         Engine.Seconds(1.5f);
         Assert.Equal(30f, lift.transform.position.y, 1);
@@ -103,25 +109,6 @@ public class PuzzleTests : GameTest {
         Assert.Equal(FloorTop - 0.25f, lift.transform.position.y, 3);
         Press(KeyCode.X);
         Assert.Equal(-1, lever.GetComponent<Animator>().GetInteger("Direction"));
-        NoErrors();
-    }
-
-    [Fact]
-    public void LeverEmptiesThenRefillsWater() {
-        Level();
-        WaterPhysics water = null;
-        Engine.Build(() => {
-            GameObject go = Obj("Water", new Vector2(10, FloorTop + 3));
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            water = Add<WaterPhysics>(go, "width", 4f, "height", 3f, "changeLevelSpeed", 1f);
-            AddLever(Swing, go);
-        });
-        Engine.Seconds(0.5f);
-        Press(KeyCode.X);
-        Engine.Seconds(2);
-        Assert.Equal(FloorTop, water.transform.position.y, 0.1);
-        Press(KeyCode.X);
         Engine.Seconds(2);
         Assert.Equal(FloorTop + 3, water.transform.position.y, 0.1);
         NoErrors();
