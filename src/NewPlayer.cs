@@ -50,7 +50,7 @@ public class NewPlayer : PhysicsBase, IWaterable {
     [Header("Attack")]
     public Transform swingBox;                      //Child on layer "Swing", active only while attacking
     public GameObject pushbox;                      //Child collider on layer "PushBox"
-    public float attackTime = 0.25f;
+    public float attackTime = 0.15f;               //Shorter than the hit delays of levers (0.2 s) and pylons (0.3 s)
 
     [Header("Health")]
     public float invulnTime = 1.5f;

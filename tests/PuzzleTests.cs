@@ -24,8 +24,7 @@ public class PuzzleTests : GameTest {
     static Lever AddLever(Vector2 pos, GameObject target) {
         GameObject go = Obj("Lever", pos);
         go.AddComponent<Animator>();
-        // A hit delay longer than a swing (0.25 s), else one swing toggles twice.
-        return Add<Lever>(go, "triggerRange", 1f, "triggerTarget", target, "delay", 0.3f);
+        return Add<Lever>(go, "triggerRange", 1f, "triggerTarget", target);
     }
 
     static Vector2 Swing => StartPos + Vector2.right;
@@ -210,11 +209,11 @@ public class PuzzleTests : GameTest {
             ClockAnimationTrigger open = Add<ClockAnimationTrigger>(c, "waitForElevatorTime", 1f, "elevator", lift);
             GameObject h = Obj("Move Hand Lever", Swing);
             h.AddComponent<Animator>();
-            hand = Add<MoveHandLever>(h, "triggerRange", 1f, "delay", 0.3f, "onlyOn", true,
+            hand = Add<MoveHandLever>(h, "triggerRange", 1f, "onlyOn", true,
                 "moveHand", Obj("Hand", Swing).AddComponent<Animator>(), "letters", new List<string> { "A", "B", "C" });
             GameObject sl = Obj("Select Letter Lever", new Vector2(-6.4f, StartPos.y));
             sl.AddComponent<Animator>();
-            Add<SelectLetterLever>(sl, "triggerRange", 1f, "delay", 0.3f, "onlyOn", true, "phrase", "CA",
+            Add<SelectLetterLever>(sl, "triggerRange", 1f, "onlyOn", true, "phrase", "CA",
                 "glow", Obj("Glow", Swing).AddComponent<Animator>(), "otherLever", hand, "openClock", open);
         });
         Engine.Seconds(0.5f);
