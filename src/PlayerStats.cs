@@ -110,6 +110,10 @@ public class PlayerStats : MonoBehaviour
         }
     }
     #endregion
+    void Awake()
+    {
+        inGameStartTime = (int)Time.time;
+    }
     #region NPC Talk
     /// <summary>
     /// Unknown names are registered with 0, so reading also adds an entry.
@@ -561,10 +565,10 @@ public class PlayerStats : MonoBehaviour
         float eff = 1f;
         float mus = 1f;
         if (dat[0].Length > 0) {
-            float.TryParse(dat[0], out eff);
+            eff = float.TryParse(dat[0], out eff) ? eff : 1f;
         }
         if (dat.Length > 1 && dat[1].Length > 0) {
-            float.TryParse(dat[1], out mus);
+            mus = float.TryParse(dat[1], out mus) ? mus : 1f;
         }
         AudioPool.effectsVolume = eff;
         AudioPool.musicVolume = mus;
@@ -644,8 +648,7 @@ public class PlayerStats : MonoBehaviour
             }
         }
         for (int i = 0; i < Instance.inventory.Count; ++i) {
-            // Substring search, so "!!key" also matches a prefabbed "keyring".
-            if (input.IndexOf("!!" + Instance.inventory[i]) > -1) {
+            if (Array.IndexOf(input.Split(','), "!!" + Instance.inventory[i]) > -1) {
                 Instance.prefabbedItems.Add(Instance.inventory[i]);
                 string itemPath = "PrefabItems/" + Instance.inventory[i];
                 // Needs a prefab at Resources/PrefabItems/<item name>.

@@ -37,7 +37,7 @@ namespace UnityEngine.SceneManagement {
         public static void LoadScene(int buildIndex) => LoadScene(Engine.BuildScenes[buildIndex]);
         public static void LoadScene(string sceneName, LoadSceneMode mode) {
             var op = LoadSceneAsync(sceneName, mode);
-            op.framesLoading = 3;
+            op.framesLoading = 1; // Unity loads it in the next frame, after this frame's Destroy calls have run
         }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int buildIndex) => LoadSceneAsync(Engine.BuildScenes[buildIndex]);
@@ -48,7 +48,11 @@ namespace UnityEngine.SceneManagement {
         }
 
         internal static void RaiseLoaded(string name, bool additive) {
-            sceneLoaded?.Invoke(new Scene(name), additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+            if (sceneLoaded == null) return;
+            foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList()) {
+                try { handler(new Scene(name), additive ? LoadSceneMode.Additive : LoadSceneMode.Single); }
+                catch (Exception e) { Engine.Report(handler.Target as Object, "sceneLoaded", e); }
+            }
         }
     }
 
