@@ -98,7 +98,7 @@ public class BossTests : GameTest {
     public void BirdBossCoughsThenFightsThroughItsPhases() {
         BirdBoss bird = null;
         GameObject post = null;
-        Level(sb => {
+        Arena(sb => {
             GameObject wasp = Go("Wasp");
             wasp.layer = LayerMask.NameToLayer("Enemy");
             wasp.AddComponent<SpriteRenderer>();
@@ -174,7 +174,7 @@ public class BossTests : GameTest {
         Transform floor = null;
         Animator room = null;
         Transform lever = null;
-        Level(sb => {
+        Arena(sb => {
             GameObject knife = Go("Knife");
             knife.AddComponent<SpriteRenderer>();
             Add<Knife>(knife, "throwSpeed", 8f, "stopMask", LayerMask.GetMask("Ground"));
@@ -230,7 +230,7 @@ public class BossTests : GameTest {
     /// <summary>The jelly boss's arena with the bells rung; the player stands in its dialogue range.</summary>
     static JellyBoss Jelly() {
         JellyBoss jelly = null;
-        Level(sb => {
+        Arena(sb => {
             GameObject lb = Go("Lightning Ball", sb);
             LightningBall ball = Add<LightningBall>(lb, "subLightning", new[] { Go("Bolt 0", lb.transform), Go("Bolt 1", lb.transform) },
                 "groundCast", LayerMask.GetMask("Ground"), "mainCollider", lb.AddComponent<BoxCollider2D>(), "mainGraphic", lb.AddComponent<SpriteRenderer>());
@@ -296,7 +296,7 @@ public class BossTests : GameTest {
     public void SnakeBossEatsTheFattyAndStrikesWhipsAndSpitsSpiders() {
         SnakeBoss snake = null;
         RollableFatty fatty = null;
-        Level(sb => {
+        Arena(sb => {
             GameObject spider = Go("Spider");
             spider.AddComponent<SpriteRenderer>();
             spider.AddComponent<Animator>();

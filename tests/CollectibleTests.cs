@@ -7,27 +7,9 @@ using Xunit;
 using static GameScenes;
 
 public class CollectibleTests : GameTest {
-    Transform screen;
-
     static PlayerStats Stats => PlayerStats.Instance;
     static GameMaster GM => GameMaster.Instance;
     static PauseMenuFunctions Pause => GM.pauseHandler;
-
-    /// <summary>The level with a screen box round the start holding the test's content.</summary>
-    void LoadLevel() {
-        Load(FirstLevel);
-        Engine.Build(() => {
-            screen = Go("Screen", GameObject.Find(FirstLevel).transform).transform;
-            screen.position = StartPos;
-            Add<ScreenBox>(screen.gameObject, "width", 30f, "height", 16f, "center", StartPos, "camOrtho", 5f);
-        });
-    }
-
-    GameObject At(string name, float x, float y = 0) {
-        GameObject go = Go(name, screen);
-        go.transform.position = StartPos + new Vector2(x, y);
-        return go;
-    }
 
     /// <summary>A crate on the floor within reach of the player's sword, holding T.</summary>
     T Crate<T>(params object[] fields) where T : MonoBehaviour {

@@ -6,32 +6,14 @@ using Xunit;
 using static GameScenes;
 
 public class DialogueItemTests : GameTest {
-    Transform screen;
-
     static PlayerStats Stats => PlayerStats.Instance;
     static string Say => DialogueHandler.dh.sayBox.text;
-
-    /// <summary>The level with a screen box round the start holding the test's content.</summary>
-    void LoadLevel() {
-        Load(FirstLevel);
-        Engine.Build(() => {
-            screen = Go("Screen", GameObject.Find(FirstLevel).transform).transform;
-            screen.position = StartPos;
-            Add<ScreenBox>(screen.gameObject, "width", 30f, "height", 16f, "center", StartPos, "camOrtho", 5f);
-        });
-    }
 
     /// <summary>Builds content; its triggers take their start positions as SceneHandler gives them at load.</summary>
     void Build(System.Action build) {
         Engine.Build(build);
         foreach (Trigger t in screen.GetComponentsInChildren<Trigger>(true)) t.SetStartPos();
         Engine.Steps(5);
-    }
-
-    GameObject At(string name, float x, float y = 0) {
-        GameObject go = Go(name, screen);
-        go.transform.position = StartPos + new Vector2(x, y);
-        return go;
     }
 
     static DialogueTrigger Talker(GameObject go, string file, float range = 2f) {

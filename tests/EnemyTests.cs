@@ -8,7 +8,7 @@ public class EnemyTests : GameTest {
     static int L(string n) => LayerMask.NameToLayer(n);
 
     /// <summary>The first level with a screen box around the player, holding what build adds.</summary>
-    internal static void Level(Action<Transform> build) {
+    internal static void Arena(Action<Transform> build) {
         Load(FirstLevel);
         Engine.Build(() => {
             GameObject orb = Go("Life Orb");
@@ -68,7 +68,7 @@ public class EnemyTests : GameTest {
     [Fact]
     public void SpiderKeepsToItsLedgeChargesHurtsAndDropsALifeOrb() {
         Spider s = null;
-        Level(sb => {
+        Arena(sb => {
             AddFloor(sb, StartPos + new Vector2(8, 1), 3);
             s = Enemy<Spider>(sb, StartPos + new Vector2(8, 1.7f), "maxHealth", 2);
         });
@@ -99,7 +99,7 @@ public class EnemyTests : GameTest {
     [Fact]
     public void JellyBeeKnockedAwayComesBack() {
         JellyBee b = null;
-        Level(sb => {
+        Arena(sb => {
             b = Enemy<JellyBee>(sb, StartPos + new Vector2(-1f, -0.36f), "maxHealth", 3, "canAttack", false, "maxSpeed", 0.05f,
                 "velocityEasing", new Vector2(0.5f, 0.5f), "hitForce", 0.1f);
             GameObject hb = Go("Hurt Box", b.transform);
@@ -123,7 +123,7 @@ public class EnemyTests : GameTest {
         BeeHive hive = null;
         Transform stone = null;
         GrindstoneShow show = null;
-        Level(sb => {
+        Arena(sb => {
             GameObject hv = Go("Hive", sb);
             hv.transform.position = StartPos + new Vector2(-8, 0);
             hive = Add<BeeHive>(hv, "bee", BeePrefab(), "beeHiveAnim", hv.AddComponent<Animator>());

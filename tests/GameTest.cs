@@ -70,5 +70,41 @@ public abstract class GameTest : IDisposable {
         Engine.Step();
     }
 
+    /// <summary>Holds a key for some seconds, then releases it for one frame.</summary>
+    protected static void Hold(KeyCode key, float seconds) {
+        Input.SetKey(key, true);
+        Engine.Seconds(seconds);
+        Input.SetKey(key, false);
+        Engine.Step();
+    }
+
+    protected static bool Playing(AudioClip clip) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip == clip);
+
+    protected static Transform Root => GameObject.Find(GameScenes.FirstLevel).transform;
+
+    /// <summary>Loads the first level with extra objects built into it, as a scene would hold them.</summary>
+    protected static void Level(Action extra) {
+        Engine.SceneBuilders[GameScenes.FirstLevel] = () => { GameScenes.BuildLevel(); extra(); };
+        Load(GameScenes.FirstLevel);
+    }
+
+    protected Transform screen;
+
+    /// <summary>The first level with a screen box round the start holding the test's content.</summary>
+    protected void LoadLevel() {
+        Load(GameScenes.FirstLevel);
+        Engine.Build(() => {
+            screen = GameScenes.Go("Screen", Root).transform;
+            screen.position = GameScenes.StartPos;
+            GameScenes.Add<ScreenBox>(screen.gameObject, "width", 30f, "height", 16f, "center", GameScenes.StartPos, "camOrtho", 5f);
+        });
+    }
+
+    protected GameObject At(string name, float x, float y = 0) {
+        GameObject go = GameScenes.Go(name, screen);
+        go.transform.position = GameScenes.StartPos + new Vector2(x, y);
+        return go;
+    }
+
     protected static void NoErrors() => Assert.True(Engine.Errors.Count == 0, string.Join("\n", Engine.Errors));
 }

@@ -7,12 +7,8 @@ using static GameScenes;
 public class MechanicsTests : GameTest {
     const ChainNode.NodeType C = ChainNode.NodeType.Chain, D = ChainNode.NodeType.Detach, G = ChainNode.NodeType.Grab;
     static NewPlayer P => NewPlayer.Instance;
-    static Transform Root => GameObject.Find(FirstLevel).transform;
-
     static Sprite Art(int px = 64) => Sprite.Create(new Texture2D(px, px), new Rect(0, 0, px, px), new Vector2(.5f, .5f), 64);
     static void Give(string item) => PlayerStats.Instance.AddItem(item);
-    static bool Playing(AudioClip c) => Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == c && a.isPlaying);
-
     static bool Until(System.Func<bool> done, float seconds = 5) {
         for (int i = 0; i < seconds * 60 && !done(); i++) Engine.Step();
         return done();

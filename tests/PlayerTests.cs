@@ -11,28 +11,11 @@ public class PlayerTests : GameTest {
     static NewPlayer P => NewPlayer.Instance;
     static SkeletonAnimation Skeleton => P.GetComponentInChildren<SkeletonAnimation>();
 
-    /// <summary>Loads the first level with extra objects built into it, as a scene would hold them.</summary>
-    static void Level(Action extra) {
-        Engine.SceneBuilders[FirstLevel] = () => { BuildLevel(); extra(); };
-        Load(FirstLevel);
-    }
-
-    static Transform Root => GameObject.Find(FirstLevel).transform;
-
     static T Obj<T>(string name, float x, params object[] fields) where T : Component {
         GameObject go = Go(name, Root);
         go.transform.position = new Vector2(x, StartPos.y);
         return Add<T>(go, fields);
     }
-
-    static void Hold(KeyCode key, float seconds) {
-        Input.SetKey(key, true);
-        Engine.Seconds(seconds);
-        Input.SetKey(key, false);
-        Engine.Step();
-    }
-
-    static bool Playing(AudioClip clip) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip == clip);
 
     static AudioClip StepSound(int preset) => StepperLibrary.sl.stepperPresets[preset].stepSounds[0];
 

@@ -48,8 +48,6 @@ public class PuzzleTests : GameTest {
 
     static AnimValue Trig(string name) => new AnimValue { valueName = name, type = AnimValue.valueType.Trigger };
 
-    static bool Playing(AudioClip c) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip == c && a.isPlaying);
-
     static Array Nested(string type, int n, Func<int, object[]> fields) {
         Type t = typeof(PianoHandler).GetNestedType(type, BindingFlags.NonPublic);
         Array a = Array.CreateInstance(t, n);

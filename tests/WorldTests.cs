@@ -14,14 +14,6 @@ public class WorldTests : GameTest {
     static float Fade => FadeLoader.fl.fader.color.a;
     static Spine.Unity.SkeletonAnimation Skeleton => P.GetComponentInChildren<Spine.Unity.SkeletonAnimation>();
 
-    /// <summary>Loads the first level with extra objects built into it, as a scene would hold them.</summary>
-    static void Level(Action extra) {
-        Engine.SceneBuilders[FirstLevel] = () => { BuildLevel(); extra(); };
-        Load(FirstLevel);
-    }
-
-    static Transform Root => GameObject.Find(FirstLevel).transform;
-
     static T Obj<T>(string name, Transform parent, float x, params object[] fields) where T : Component {
         GameObject go = Go(name, parent);
         go.transform.position = new Vector2(x, StartPos.y);
@@ -29,15 +21,6 @@ public class WorldTests : GameTest {
     }
 
     static T Obj<T>(string name, float x, params object[] fields) where T : Component => Obj<T>(name, Root, x, fields);
-
-    static void Hold(KeyCode key, float seconds) {
-        Input.SetKey(key, true);
-        Engine.Seconds(seconds);
-        Input.SetKey(key, false);
-        Engine.Step();
-    }
-
-    static bool Playing(AudioClip clip) => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip == clip);
 
     static Transition Door(Transform root, float x, string to, float toX, params object[] fields) =>
         Obj<Transition>("Door", root, x, new object[] { "triggerRange", 1f, "TransitionToScene", to, "TransitionToCoords", new Vector2(toX, StartPos.y),
