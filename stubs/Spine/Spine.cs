@@ -38,7 +38,6 @@ namespace Spine {
         public AnimationStateData(SkeletonData skeletonData) { }
         public void SetMix(string fromName, string toName, float duration) { mixes[(fromName, toName)] = duration; }
         /// <summary>Not part of Spine: reads back a mix set by SetMix (0 when none was set).</summary>
-        public float GetMix(string fromName, string toName) => mixes.TryGetValue((fromName, toName), out float d) ? d : 0f;
     }
 
     public class AnimationState {

@@ -46,7 +46,6 @@ namespace UnityEngine {
         public void SetInteger(string name, int value) { Record(name); ints[name] = value; }
         public int GetInteger(string name) => ints.TryGetValue(name, out int v) ? v : 0;
         public void SetFloat(string name, float value) { Record(name); floats[name] = value; }
-        public float GetFloat(string name) => floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetTrigger(string name) { Record(name); triggers.Add(name); }
         public void ResetTrigger(string name) { Record(name); triggers.Remove(name); }
 
@@ -260,7 +259,6 @@ namespace UnityEngine {
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
         public bool isPlaying => playing;
-        public int particleCount => Math.Min(emitted, maxCount);
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) =>
             withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -302,7 +300,7 @@ namespace UnityEngine {
         float? aspectValue;
 
         /// <summary>The first active, enabled camera tagged "MainCamera".</summary>
-        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
+        public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
 
         public float orthographicSize { get; set; } = 5f;
         public float aspect {

@@ -578,7 +578,6 @@ namespace UnityEngine {
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator {
         public abstract bool keepWaiting { get; }
         public object Current => null;
@@ -589,16 +588,6 @@ namespace UnityEngine {
         readonly double until;
         public WaitForSecondsRealtime(float time) { until = Engine.unscaledTime + time; }
         public override bool keepWaiting => Engine.unscaledTime + 1e-7 < until;
-    }
-    public sealed class WaitUntil : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public class AsyncOperation : YieldInstruction {
@@ -620,8 +609,6 @@ namespace UnityEngine {
         public static float unscaledTime => (float)Engine.unscaledTime;
         public static float unscaledDeltaTime => (float)Engine.unscaledDeltaTime;
         public static float realtimeSinceStartup => (float)Engine.unscaledTime;
-        public static float timeSinceLevelLoad => (float)Engine.time;
-        public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get => Engine.timeScale; set => Engine.timeScale = value; }
         public static int frameCount => Engine.frameCount;
     }
@@ -629,17 +616,8 @@ namespace UnityEngine {
     public static class Debug {
         public static void Log(object message) => Write("", message);
         public static void Log(object message, Object context) => Write("", message);
-        public static void LogWarning(object message) => Write("Warning: ", message);
-        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
         public static void LogError(object message) => Write("Error: ", message);
         public static void LogError(object message, Object context) => Write("Error: ", message);
-        public static void LogException(Exception e) => Write("Exception: ", e);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void Break() { }
         static void Write(string prefix, object message) {
             string line = prefix + message;
             Engine.Log.Add(line);

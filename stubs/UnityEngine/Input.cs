@@ -62,15 +62,11 @@ namespace UnityEngine {
 
         public static bool GetKey(KeyCode key) => current.Contains(key);
         public static bool GetKeyDown(KeyCode key) => current.Contains(key) && !previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !current.Contains(key) && previous.Contains(key);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static string[] GetJoystickNames() => joysticks.ToArray();
         public static bool anyKey => current.Count > 0 || axes.Count > 0;
-        public static bool anyKeyDown => current.Any(k => !previous.Contains(k));
         public static string inputString => typed;
         public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButton(int button) => false;
         public static Vector3 mousePosition => Vector3.zero;
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];

@@ -37,7 +37,6 @@ namespace UnityEngine {
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0);
         public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if (go) go.transform.root.gameObject.sceneName = Engine.DontDestroyScene;
@@ -89,7 +88,6 @@ namespace UnityEngine {
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => !destroyed && !isAsset && activeSelfFlag && (tf.parent == null || tf.parent.gameObject.activeInHierarchy);
         public UnityEngine.SceneManagement.Scene scene => new UnityEngine.SceneManagement.Scene(tf.root.gameObject.sceneName);
@@ -130,8 +128,6 @@ namespace UnityEngine {
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public Component GetComponent(string type) => components.FirstOrDefault(c => c.GetType().Name == type);
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => Engine.Collect(this, typeof(T), false, true, false).Cast<T>().ToArray();
         public Component[] GetComponents(Type type) => Engine.Collect(this, type, false, true, false).ToArray();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
@@ -163,9 +159,6 @@ namespace UnityEngine {
             }
             return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public class Component : Object {
@@ -175,11 +168,9 @@ namespace UnityEngine {
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
         public string tag { get => owner.tag; set => owner.tag = value; }
-        public bool CompareTag(string t) => owner.tag == t;
 
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public Component[] GetComponents(Type type) => owner.GetComponents(type);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
@@ -207,7 +198,6 @@ namespace UnityEngine {
     }
 
     public class MonoBehaviour : Behaviour {
-        public bool useGUILayout { get; set; }
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public Coroutine StartCoroutine(string methodName) {
             MethodInfo m = Engine.FindMethod(GetType(), methodName);
@@ -222,7 +212,6 @@ namespace UnityEngine {
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
         public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public static void print(object message) => Debug.Log(message);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -234,14 +223,8 @@ namespace UnityEngine {
     }
     public sealed class SerializeField : Attribute { }
     public sealed class HideInInspector : Attribute { }
-    public sealed class ExecuteInEditMode : Attribute { }
-    public sealed class DisallowMultipleComponent : Attribute { }
     public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
     public abstract class PropertyAttribute : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-    public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
 }

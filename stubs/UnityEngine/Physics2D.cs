@@ -12,7 +12,6 @@ namespace UnityEngine {
         public Collider2D() { all.Add(this); }
         public Vector2 offset { get; set; }
         public bool isTrigger { get; set; }
-        public bool usedByEffector { get; set; }
         public Bounds bounds {
             get {
                 WorldBox(out Vector2 c, out Vector2 half, out float angle);
@@ -37,7 +36,6 @@ namespace UnityEngine {
 
     public class BoxCollider2D : Collider2D {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
         internal override void WorldBox(out Vector2 center, out Vector2 half, out float angle) {
             Vector3 s = transform.lossyScale;
             center = transform.TransformPoint(offset);
@@ -68,8 +66,6 @@ namespace UnityEngine {
         }
     }
 
-    public class EdgeCollider2D : Collider2D { }
-
     public struct RaycastHit2D {
         public Collider2D collider { get; set; }
         public Vector2 point { get; set; }
@@ -83,7 +79,6 @@ namespace UnityEngine {
 
     public static class Physics2D {
         public const int DefaultRaycastLayers = ~(1 << 2);
-        public const int AllLayers = -1;
         public static bool queriesStartInColliders { get; set; } = true;
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, float.PositiveInfinity);

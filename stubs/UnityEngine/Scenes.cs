@@ -15,10 +15,7 @@ namespace UnityEngine.SceneManagement {
         internal Scene(string name) { sceneName = name; }
         public string name => sceneName;
         public int buildIndex => Engine.BuildScenes.IndexOf(sceneName);
-        public bool isLoaded => Engine.loadedScenes.Contains(sceneName);
-        public bool IsValid() => sceneName != null;
         public string path => "Assets/Scenes/" + sceneName + ".unity";
-        public GameObject[] GetRootGameObjects() { string n = sceneName; return Engine.Roots().Where(g => g.sceneName == n).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.sceneName == b.sceneName;
         public static bool operator !=(Scene a, Scene b) => a.sceneName != b.sceneName;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -28,10 +25,7 @@ namespace UnityEngine.SceneManagement {
     public static class SceneManager {
         public static UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static int sceneCountInBuildSettings => Engine.BuildScenes.Count;
-        public static int sceneCount => Engine.loadedScenes.Count;
         public static Scene GetActiveScene() => new Scene(Engine.activeScene);
-        public static Scene GetSceneByName(string name) => new Scene(name);
-        public static bool SetActiveScene(Scene scene) { Engine.activeScene = scene.name; return true; }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int buildIndex) => LoadScene(Engine.BuildScenes[buildIndex]);
@@ -68,7 +62,6 @@ namespace UnityEngine {
         public TextAsset() : this("") { }
         public TextAsset(string text) { content = text; }
         public string text => content;
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(content);
     }
 
     public static class Resources {
@@ -85,7 +78,6 @@ namespace UnityEngine {
         }
         public static Object[] FindObjectsOfTypeAll(Type type) => Engine.Typed(Engine.FindAll(type), type);
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindAll(typeof(T)).Cast<T>().ToArray();
-        public static void UnloadUnusedAssets() { }
 
         static Object AsType(Object o, Type type) {
             if (type.IsInstanceOfType(o)) return o;
@@ -114,11 +106,9 @@ namespace UnityEngine {
         public static string dataPath {
             get { Directory.CreateDirectory(Engine.DataPath); return Engine.DataPath; }
         }
-        public static string persistentDataPath => dataPath;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); }
         public static void Quit() { Engine.QuitRequested = true; }
     }
@@ -140,7 +130,6 @@ namespace UnityEngine {
     public static class Screen {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static bool fullScreen { get; set; } = true;
     }
 
     public static class Cursor {
