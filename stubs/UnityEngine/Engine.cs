@@ -210,8 +210,6 @@ namespace UnityEngine {
         // ---- finding ----
         internal static IEnumerable<GameObject> AllObjects() => objects.Where(g => !g.destroyed && !g.isAsset);
         internal static IEnumerable<GameObject> Roots() => AllObjects().Where(g => g.transform.parent == null);
-        internal static void Unroot(GameObject go) { }
-        internal static void Reroot(GameObject go) { }
         internal static int RootIndex(GameObject go) => Roots().Where(g => g.sceneName == go.sceneName).ToList().IndexOf(go);
 
         internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive) {

@@ -58,12 +58,11 @@ namespace UnityEngine {
             if (p == this) return;
             Vector3 pos = position, scl = lossyScale;
             Quaternion rot = rotation;
-            if (parentTf == null && p != null) Engine.Unroot(gameObject);
             string oldScene = root.gameObject.sceneName;
             if (parentTf != null) parentTf.children.Remove(this);
             parentTf = p;
             if (p != null) p.children.Add(this);
-            else { gameObject.sceneName = oldScene; Engine.Reroot(gameObject); }
+            else gameObject.sceneName = oldScene;
             if (worldPositionStays) {
                 position = pos;
                 rotation = rot;
