@@ -265,6 +265,17 @@ public class MenuTests : GameTest {
         Assert.Equal("Quit to Title?", Localization.loadedMenus["menuNames"][7]);
         Assert.Equal("[SP]Sword", Localization.loadedOverlays["swordGet"][0]);
         Load(GameScenes.FirstLevel);
+        PlayerStats.Instance.UnlockSong(0);
+        Engine.Seconds(3.1f);
+        PauseMenuFunctions pause = GameMaster.Instance.pauseHandler;
+        Press(KeyCode.Escape);
+        Engine.Seconds(0.6f);
+        Press(KeyCode.Q);
+        Assert.Equal("Song 1", Text(pause, "Songbook/Song Title"));
+        Press(KeyCode.E);
+        Engine.Seconds(0.6f);
+        Press(KeyCode.Escape);
+        Assert.False(GameMaster.Instance.isPaused);
         NewPlayer.Instance.Teleport(GameScenes.SavePointPos + Vector2.left);
         Engine.Seconds(0.5f);
         Press(KeyCode.Space);
