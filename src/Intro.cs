@@ -45,6 +45,7 @@ public class Intro : MonoBehaviour {
                 tm.color = t.color;
                 // Disabling this component ends the intro, and OnDisable then clears the fader.
                 this.enabled = false;
+                return;
             }
         }
 

@@ -585,6 +585,7 @@ public class MechanicsTests : GameTest {
         Engine.Seconds(2);
         Assert.Equal(0, title.color.a);
         Assert.False(intro.enabled);
+        Assert.Equal(0, fader.color.a);
         Assert.True(sign.color.a < .05f);
         NoErrors();
     }
