@@ -50,7 +50,7 @@ public class CameraMovement : MonoBehaviour {
  public void SetGlobal() {
   if (!GameObject.Find("Global Parallax")) return;
   foreach(Transform t in GameObject.Find("Global Parallax").transform) {
-    GetComponent<CameraSettings>().layerOrigins.Add(new Vector3(t.position.x, t.position.y, 0));
+    GetComponent<CameraSettings>().layerOrigins.Add(t.position);
   }
  }
  void Update() {

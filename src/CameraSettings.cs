@@ -50,9 +50,9 @@ public class CameraSettings : MonoBehaviour
       // Depth fraction: a layer at orthoBack gets 1 and follows the camera fully, one halfway gets
       // 0.5, layers in front get negative values and move against it.
       float pZ = (layers[i].position.z - orthoZero) / (orthoBack - orthoZero);
-      // Origins come from the active box by index, so layers and parallaxOrigins must line up and
-      // be at least as long.
-      Vector3 newPos = CameraMovement.c.active.parallaxOrigins[i];
+      // Origins come by index from the active box, or from layerOrigins when the box has no children
+      // and the global layers are used, so layers and origins must line up and be at least as long.
+      Vector3 newPos = CameraMovement.c.active.transform.childCount > 0 ? CameraMovement.c.active.parallaxOrigins[i] : layerOrigins[i];
       newPos = newPos + new Vector3(currentPos.x * pZ * xScaling, currentPos.y * pZ * yScaling);
       layers[i].position = newPos;
     }
@@ -64,7 +64,7 @@ public class CameraSettings : MonoBehaviour
     Vector2 currentPos = (Vector2)Camera.main.transform.position - CameraMovement.c.active.center - CameraMovement.c.active.focusOffset;
     for (int i = 0; i < layers.Count; i++) {
       float pZ = (layers[i].position.z - orthoZero) / (orthoBack - orthoZero);
-      Vector3 newPos = CameraMovement.c.active.parallaxOrigins[i];
+      Vector3 newPos = CameraMovement.c.active.transform.childCount > 0 ? CameraMovement.c.active.parallaxOrigins[i] : layerOrigins[i];
       newPos = newPos + new Vector3(currentPos.x * pZ * xScaling, currentPos.y * pZ * yScaling);
       layers[i].position = newPos;
     }

@@ -259,6 +259,26 @@ public class WorldTests : GameTest {
     }
 
     [Fact]
+    public void AScreenWithNoLayersOfItsOwnMovesTheGlobalLayersFromTheirOrigins() {
+        ScreenBox box = null;
+        Transform clouds = null;
+        int changes = 0;
+        Level(() => {
+            box = Obj<ScreenBox>("Screen", 0, "center", new Vector2(4, StartPos.y), "width", 32f, "height", 14f, "camOrtho", 5f);
+            clouds = Go("Clouds", Go("Global Parallax").transform).transform;
+            clouds.position = new Vector3(2, 25, 15);
+        });
+        CameraMovement.onScreenTransition += () => changes++;
+        Engine.Seconds(0.5f);
+        Assert.Same(box, CameraMovement.c.active);
+        Assert.Equal(1, changes);
+        Vector2 moved = (Vector2)Camera.main.transform.position - box.center;
+        Assert.True(moved.x < -0.2f);
+        Assert.Equal(2 + 0.5f * moved.x, clouds.position.x, 3);
+        NoErrors();
+    }
+
+    [Fact]
     public void NarrowScreenShrinksTheViewToItsWidth() {
         ScreenBox narrow = null;
         Level(() => narrow = Box(0, 8));
