@@ -681,6 +681,8 @@ public class FadeLoader : MonoBehaviour {
     /// zero otherwise, never raised above its own limit, and cleared.
     /// </summary>
     public static void CapParticles() {
+        // A reload replaces the scene and leaves its entry missing or destroyed, so the root is found again.
+        if (null == fl.sceneGOs.GetValueOrDefault(fl.activeScene)) fl.sceneGOs[fl.activeScene] = GameObject.Find(fl.activeScene);
         if (!fl.sceneGOs.ContainsKey(fl.activeScene) || null == fl.sceneGOs[fl.activeScene]) {
             return;
         }

@@ -128,6 +128,11 @@ public class GameMaster : MonoBehaviour
             LoadComaCards();
             PlayerStats.Load(false, LoadScene.preserveObjects);
             LoadScene.loadFromSave = false;
+            // The new scene exists only from here, so a low-FPS reload caps its particles here.
+            if (lowFPSMode)
+            {
+                FadeLoader.CapParticles();
+            }
         }
     }
     static System.Comparison<ComaCard> dv;

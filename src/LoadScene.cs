@@ -136,9 +136,6 @@ public class LoadScene : MonoBehaviour {
 			FadeLoader.fl.onLoad.Invoke ();
 		}
 		CameraMovement.c.camset.disabled = false;
-		if(GameMaster.lowFPSMode){
-			FadeLoader.CapParticles ();
-		}
 		if(FadeLoader.fl.hardLoadRoutine == null && !FadeLoader.fl.playWakeUpSequence){
 			NewPlayer.Instance.disabled = false;
 		}

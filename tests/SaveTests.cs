@@ -124,13 +124,11 @@ public class SaveTests : GameTest {
 
     [Fact]
     public void J10_SlowFramesTurnOnLowFpsMode_SceneChangesThenReloadThroughTheSave() {
-        Load(GameScenes.FirstLevel);
-        Transform root = GameObject.Find(GameScenes.FirstLevel).transform;
         ParticleSystem dust = null, sparks = null;
-        Engine.Build(() => {
+        Level(() => {
             Camera.main.gameObject.AddComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
-            dust = Particles("Dust", root);
-            GameObject box = GameScenes.Go("Box", root);
+            dust = Particles("Dust", Root);
+            GameObject box = GameScenes.Go("Box", Root);
             box.transform.position = new Vector3(3, 23);
             GameScenes.Add<PhysicsBase>(box, "mask", LayerMask.GetMask("Ground"));
             sparks = Particles("Sparks", box.transform);
@@ -151,6 +149,7 @@ public class SaveTests : GameTest {
         Until(() => Active == GameScenes.FirstLevel);
         Engine.Seconds(2f);
         Assert.Same(player, NewPlayer.Instance);
+        Assert.Equal(new[] { 0, 50 }, new[] { dust, sparks }.Select(p => p.main.maxParticles));
         Assert.Equal(new Vector2(10, 23.06f), (Vector2)player.transform.position);
         Assert.True(GameMaster.Instance.health.gameObject.activeSelf && FadeLoader.fl.fader.gameObject.activeSelf && !player.disabled);
         Assert.InRange(FadeLoader.fl.fader.color.a, 0.1f, 0.9f);
