@@ -192,11 +192,11 @@ public class JellyBoss : BossBase
         if (hitPos.x > hitMin.x && hitPos.y > hitMin.y && hitPos.x < hitMax.x && hitPos.y < hitMax.y && !isSinging)
         {
             health--;
+            GetHitTrigger();
             if(health <= 0)
             {
                 EndPhase();
             }
-            GetHitTrigger();
             iTimer = Time.time;
         }
     }

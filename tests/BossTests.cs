@@ -280,7 +280,7 @@ public class BossTests : GameTest {
             Hit(jelly);
             if (phase < 4) {
                 Assert.Equal(phase + 1, Phase(jelly));
-                Assert.True(Flag(jelly, "isSinging"));
+                Assert.True(Flag(jelly, "isSinging") && (float)Get(jelly, "stunned") < 0);
                 jelly.SingNote();
                 jelly.EndSinging();
             }
