@@ -105,9 +105,12 @@ public class MenuHandler : MonoBehaviour
 
     public void SetButtons(bool on)
     {
-        // A show or hide already running makes this call a no-op rather than queueing.
+        // A show or hide already running is stopped and this call takes over from it; a hiding
+        // menu takes no input from the moment its hide begins.
         if (routine != null)
-            return;
+            StopCoroutine(routine);
+        if (!on)
+            menuEnabled = false;
 
         routine = StartCoroutine(SetButtonsCo(on));
     }
@@ -141,7 +144,6 @@ public class MenuHandler : MonoBehaviour
         if(!on && hideButtonsSimultaneous)
         {
             routine = null;
-            // Input stays disabled until the whole sequence ends.
             menuEnabled = on;
             yield break;
         }

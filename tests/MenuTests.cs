@@ -79,6 +79,27 @@ public class MenuTests : GameTest {
         NoErrors();
     }
 
+    [Fact]
+    public void AMenuCalledBackWhileItsHideRunsShowsAgain_OnlyTheShownMenuTakesKeys() {
+        MainMenuFunctions main = Title();
+        ChooseGameMenuFunctions choose = Find<ChooseGameMenuFunctions>();
+        Press(KeyCode.Return);
+        Engine.Seconds(0.8f);
+        Press(KeyCode.Escape);
+        Engine.Seconds(2f);
+        Press(KeyCode.Return);
+        Engine.Seconds(0.8f);
+        Assert.True(choose.mh.menuEnabled && !main.mh.menuEnabled);
+        Press(KeyCode.DownArrow);
+        Assert.Equal(new[] { 0, 1 }, new[] { main.mh.index, choose.mh.index });
+        Press(KeyCode.Escape);
+        Engine.Seconds(2f);
+        Assert.True(main.mh.menuEnabled && main.mh.buttons.All(b => b.IsVisible()));
+        Press(KeyCode.DownArrow);
+        Assert.Equal(1, main.mh.index);
+        NoErrors();
+    }
+
     const string Slot = "000000|sword|||2,00,2.6,23.06,0,0,5,3|7.4.24,5400,2|";
 
     static void NewRunSaves(string slots) => File.WriteAllText(Application.dataPath + "/data.sav", InnocentFile.Frown(slots));
@@ -214,6 +235,25 @@ public class MenuTests : GameTest {
         Assert.Equal("01", slot[4].Split(',')[1]);
         Engine.Seconds(4f);
         Assert.Equal(GameScenes.TitleScene, FadeLoader.fl.activeScene);
+        NoErrors();
+    }
+
+    [Fact]
+    public void QuitToTitleThenNoLeavesAPauseThatEscapeEnds() {
+        Load(GameScenes.FirstLevel);
+        Engine.Seconds(3.1f);
+        Press(KeyCode.Escape);
+        Engine.Seconds(0.6f);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);
+        Engine.Seconds(0.8f);
+        Assert.True(GameMaster.Instance.confirmQuit.mh.menuEnabled);
+        Press(KeyCode.DownArrow);
+        Press(KeyCode.Return);
+        Engine.Seconds(0.8f);
+        Assert.True(GameMaster.Instance.pauseHandler.mh.menuEnabled && !GameMaster.Instance.confirmQuit.mh.menuEnabled);
+        Press(KeyCode.Escape);
+        Assert.False(GameMaster.Instance.isPaused);
         NoErrors();
     }
 
