@@ -9,21 +9,8 @@ using static GameScenes;
 public class BossTests : GameTest {
     static AnimValue Trig(string name) => new AnimValue { valueName = name, type = AnimValue.valueType.Trigger };
 
-    /// <summary>A boss with its parts, five phases of one hit each, and the game's note and orb prefabs.</summary>
+    /// <summary>A boss with its parts and five phases of one hit each.</summary>
     static T Boss<T>(Transform sb, Vector2 pos, params object[] fields) where T : BossBase {
-        GameObject note = Go("Note");
-        note.AddComponent<Animator>();
-        note.AddComponent<MeshRenderer>();
-        Add<MusicNote>(note, "fillNote", Trig("Fill"));
-        Engine.MarkAsset(note);
-        GameObject orb = Go("Music Orb");
-        orb.AddComponent<Animator>();
-        orb.AddComponent<SpriteRenderer>();
-        Add<DialogueParser>(orb, "filePath", SaveDialogue);
-        Add<MusicOrb>(orb, "orbHitParticles", Go("Hit", orb.transform));
-        Engine.MarkAsset(orb);
-        Set(GameMaster.Instance, "notePrefab", note, "musicOrbPrefab", orb);
-
         GameObject go = Go(typeof(T).Name, sb);
         go.transform.position = pos;
         go.AddComponent<Animator>();

@@ -130,23 +130,6 @@ public class CollectibleTests : GameTest {
         NoErrors();
     }
 
-    /// <summary>The note and orb prefabs GameMaster hands to bosses.</summary>
-    static void SongPrefabs() {
-        Engine.Build(() => {
-            GameObject note = Go("Note");
-            note.AddComponent<Animator>();
-            Add<MusicNote>(note);
-            Engine.RegisterPrefab("Prefabs/Note", note);
-            GameObject orb = Go("Music Orb");
-            orb.AddComponent<SpriteRenderer>();
-            orb.AddComponent<Animator>();
-            Add<DialogueParser>(orb, "filePath", "Orb");
-            Add<MusicOrb>(orb, "mask", LayerMask.GetMask("Ground"), "groundCast", LayerMask.GetMask("Ground"), "orbHitParticles", Go("Hit Particles", orb.transform));
-            Engine.RegisterPrefab("Prefabs/Music Orb", orb);
-            Set(GM, "notePrefab", note, "musicOrbPrefab", orb);
-        });
-    }
-
     GameObject SongGate(string name, float x, bool invert) {
         GameObject gate = null;
         Engine.Build(() => {
@@ -160,7 +143,6 @@ public class CollectibleTests : GameTest {
     [Fact]
     public void NotesMergeIntoOrbThatTeachesItsSong() {
         LoadLevel();
-        SongPrefabs();
         GameObject gate = SongGate("Door", 5, false);
         Engine.Steps(5);
         Assert.False(gate.activeSelf);

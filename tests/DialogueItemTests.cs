@@ -166,8 +166,6 @@ public class DialogueItemTests : GameTest {
         Build(() => {
             bird = NewBird(At("Bird", 1.2f, 1));
             Cage(At("Cage", 1.2f));
-            Engine.RegisterPrefab("PrefabItems/Bird", NewBird(Go("Bird")).gameObject);
-            Engine.RegisterPrefab("PrefabItems/keyring", Keyring(Go("Keyring")));
             pedestal = Animated<AnimationTrigger>(At("Pedestal", -1));
             Add<ItemTrigger>(pedestal.gameObject, "itemToAdd", "key", "triggerRange", 2f);
             keyring = Keyring(At("Keyring", -4));

@@ -11,11 +11,6 @@ public class EnemyTests : GameTest {
     internal static void Arena(Action<Transform> build) {
         Load(FirstLevel);
         Engine.Build(() => {
-            GameObject orb = Go("Life Orb");
-            orb.AddComponent<SpriteRenderer>();
-            Add<LifeOrb>(orb, "Burst", Go("Burst", orb.transform).AddComponent<ParticleSystem>());
-            Engine.MarkAsset(orb);
-            GameMaster.Instance.lifeOrbPrefab = orb;
             GameObject sb = Go("Screen", GameObject.Find(FirstLevel).transform);
             sb.transform.position = StartPos;
             Add<ScreenBox>(sb, "width", 40f, "height", 20f, "center", StartPos, "camOrtho", 6f);

@@ -483,7 +483,6 @@ public class MechanicsTests : GameTest {
         Load(FirstLevel);
         AudioClip hum = Clip("Hum"), ding = Clip("Ding"), radio = Clip("Radio");
         Breakable crate = null;
-        GameObject glow = null;
         Animator chimney = null;
         MeshRenderer smog = null;
         Engine.Build(() => {
@@ -493,8 +492,6 @@ public class MechanicsTests : GameTest {
             Add<AudioLoop>(Near("Hum", 1), "sound", hum, "soundName", "hum", "startVol", 1f, "endVol", 1f, "triggerRange", 3f);
             Add<AudioOneShot>(Near("Ding", 1), "sound", ding, "volume", 1f, "triggerRange", 3f);
             Add<PlayerGlow>(Near("Glow On", 6), "setGlow", true, "triggerRange", 2f);
-            glow = Go("Round Glow", P.transform);
-            glow.SetActive(false);
             GameObject c = Near("Chimney", 20);
             chimney = c.AddComponent<Animator>();
             Add<ChimneyActivator>(c);
@@ -503,6 +500,7 @@ public class MechanicsTests : GameTest {
             Add<SmogActivator>(s, "particles", s.AddComponent<ParticleSystem>());
         });
         Engine.Step();
+        GameObject glow = P.transform.Find("Round Glow").gameObject;
         Assert.True(AudioPool.IsPlaying("hum") && Playing(ding) && Playing(radio));
         Give("sword");
         Press(KeyCode.X);

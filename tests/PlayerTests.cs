@@ -92,12 +92,7 @@ public class PlayerTests : GameTest {
         Hold(KeyCode.RightArrow, 1.2f);
         Assert.Equal("++--", Hearts());
 
-        GameObject orb = null;
-        Engine.Build(() => {
-            orb = Go("Life Orb");
-            orb.AddComponent<SpriteRenderer>();
-            Add<LifeOrb>(orb, "Burst", orb.AddComponent<ParticleSystem>());
-        });
+        GameObject orb = UnityEngine.Object.Instantiate(GameMaster.Instance.lifeOrbPrefab);
         orb.GetComponent<LifeOrb>().Init(new Vector2(-10, StartPos.y));
         Engine.Seconds(3.5f);
         Assert.Equal("+++-", Hearts());
