@@ -683,7 +683,7 @@ public class FadeLoader : MonoBehaviour {
     public static void CapParticles() {
         // A reload replaces the scene and leaves its entry missing or destroyed, so the root is found again.
         if (null == fl.sceneGOs.GetValueOrDefault(fl.activeScene)) fl.sceneGOs[fl.activeScene] = GameObject.Find(fl.activeScene);
-        if (!fl.sceneGOs.ContainsKey(fl.activeScene) || null == fl.sceneGOs[fl.activeScene]) {
+        if (null == fl.sceneGOs[fl.activeScene]) {
             return;
         }
 
