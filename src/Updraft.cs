@@ -37,6 +37,7 @@ public class Updraft : MonoBehaviour {
     max = (Vector2)transform.position + (box.size / 2f) + box.offset;
     // Deactivate is ignored while the fade-in coroutine is still running, so a lifeTime shorter
     // than fadeDuration leaves the stream on.
+    CancelInvoke("Deactivate");
     Invoke("Deactivate", lifeTime);
   }
 

@@ -156,6 +156,22 @@ public class BossTests : GameTest {
     }
 
     [Fact]
+    public void AnUpdraftActivatedAgainLastsItsLifeTimeFromThen() {
+        Updraft draft = null;
+        Level(() => {
+            GameObject go = Go("Updraft", Root);
+            go.AddComponent<BoxCollider2D>();
+            draft = Add<Updraft>(go, "art", go.AddComponent<MeshRenderer>());
+        });
+        draft.Activate(StartPos);
+        Engine.Seconds(5);
+        draft.Activate(StartPos);
+        Engine.Seconds(4);
+        Assert.True(draft.active && draft.gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
     public void DrSmileFlipsTheRoomAndGivesTheFinalSong() {
         DrSmileBoss smile = null;
         Transform floor = null;
