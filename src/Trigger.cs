@@ -172,8 +172,9 @@ public class Trigger : MonoBehaviour
         }
 
         // Squared distance avoids a square root. At range 3, the player must be closer than 3
-        // units (squared 9), and a disabled player never triggers.
-        return ((Vector2)NewPlayer.Instance.transform.position - (Vector2)transform.position).sqrMagnitude < tRangeSqr && !NewPlayer.Instance.disabled;
+        // units (squared 9) to the point triggerPosition above the trigger, and a disabled player
+        // never triggers.
+        return ((Vector2)NewPlayer.Instance.transform.position - (Vector2)transform.position - Vector2.up * triggerPosition).sqrMagnitude < tRangeSqr && !NewPlayer.Instance.disabled;
     }
 
     protected virtual void Activate()

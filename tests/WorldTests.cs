@@ -303,10 +303,14 @@ public class WorldTests : GameTest {
             Anim("Remembered", 1, TriggerRefresh.NewSave);
             Sound("Remembered Sound", 1.5f, TriggerRefresh.NewSave, Clip("Ding"));
             Anim("Again", 2.5f, TriggerRefresh.OnSceneLoad);
+            AnimationTrigger raised = Anim("Raised", 2, TriggerRefresh.OnSceneLoad);
+            Set(raised, "triggerPosition", 3f);
+            raised.transform.position += Vector3.down * 3;
         });
         Engine.Seconds(0.5f);
         Hold(KeyCode.RightArrow, 1f);
         Assert.True(Root.Find("Remembered").GetComponent<Animator>().GetBool("Active"));
+        Assert.True(Root.Find("Raised").GetComponent<Animator>().GetBool("Active"));
         Assert.True(Root.Find("Again").GetComponent<Animator>().GetBool("Active"));
         Assert.False(Root.Find("Remembered Sound").gameObject.activeSelf);
         PlayerStats.Save();
