@@ -87,9 +87,9 @@ public class Stepper : MonoBehaviour
 
     public void Mute()
     {
-        // Only the serialized fields change; volumes already copied into vols at Start stay.
         stepVol = 0f;
         jumpVol = 0f;
         landVol = 0f;
+        vols = new float[] {stepVol, jumpVol, landVol};
     }
 }

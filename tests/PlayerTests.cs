@@ -33,6 +33,9 @@ public class PlayerTests : GameTest {
         Assert.Equal("Stand", Skeleton.AnimationName);
         Skeleton.state.FireEvent("Footstep");
         Assert.True(Playing(StepSound(2)));
+        P.step.Mute();
+        Skeleton.state.FireEvent("Footstep");
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<AudioSource>(), a => a.isPlaying && a.clip == StepSound(2) && a.volume == 0);
 
         Hold(KeyCode.LeftArrow, 0.2f);
         Assert.Equal(-1, P.faceDir);
