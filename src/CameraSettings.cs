@@ -17,7 +17,7 @@ public class CameraSettings : MonoBehaviour
     defaultOrtho = Camera.main.orthographicSize;
     // Puts the camera at orthoFront relative to orthoZero so layer depths read against the same
     // zero.
-    Camera.main.transform.position = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, orthoFront - orthoZero);
+    Camera.main.transform.position = new Vector3(Camera.main.transform.position.x, Camera.main.transform.position.y, orthoZero + orthoFront);
     SetCamZoom(defaultOrtho);
   }
 

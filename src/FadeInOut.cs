@@ -23,8 +23,8 @@ public class FadeInOut : MonoBehaviour {
 		t -= delay;
 		if (t < fadeDuration) {
 			sr.color = new Color(1, 1, 1, t/fadeDuration);
-		} else if(t > stayFor && t < stayFor + fadeDuration){
-			sr.color = new Color (1, 1, 1, 1 - (t - stayFor) / fadeDuration);
+		} else if(t > stayFor){
+			sr.color = new Color (1, 1, 1, Mathf.Max(0, 1 - (t - stayFor) / fadeDuration));
 		}
 	}
 }

@@ -128,7 +128,7 @@ public class ScreenChangeAction : Trigger
         {
             Gizmos.color = Color.green;
             Vector3 pos = new Vector3(newPosition.x, newPosition.y, 0);
-            Gizmos.DrawWireSphere(pos + newPositionTarget.transform.position, .25f);
+            Gizmos.DrawWireSphere(newPositionTarget ? pos + newPositionTarget.position : pos, .25f);
         }
     }
 }
