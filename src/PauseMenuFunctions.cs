@@ -376,9 +376,10 @@ public class PauseMenuFunctions : BaseMenuFunctions
             MoveCard(-1);
         }
 
-        // Only owned cards that carry a cosmetic can be equipped. The player component is fetched
-        // lazily and can still be missing, which is why it is null-checked twice.
-        if (GameMaster.Instance.comaCards[cardSelected].applyCosmetic && GameMaster.Instance.comaCards[cardSelected].owned && InputHandler.GetButton(Button.Equip, ButtonState.Down))
+        // Only owned cards that carry a cosmetic can be equipped; album slots past the game
+        // master's cards are locked. The player component is fetched lazily and can still be
+        // missing, which is why it is null-checked twice.
+        if (cardSelected < GameMaster.Instance.comaCards.Count && GameMaster.Instance.comaCards[cardSelected].applyCosmetic && GameMaster.Instance.comaCards[cardSelected].owned && InputHandler.GetButton(Button.Equip, ButtonState.Down))
         {
             if(null == playerCos)
             {

@@ -239,6 +239,21 @@ public class MenuTests : GameTest {
     }
 
     [Fact]
+    public void AlbumSlotsPastTheGameMastersCardsShowLockedWithoutErrors() {
+        Load(GameScenes.FirstLevel);
+        int last = GameMaster.Instance.comaCards.Count - 1;
+        GameMaster.Instance.comaCards.RemoveAt(last);
+        Engine.Seconds(3.1f);
+        Press(KeyCode.Escape);
+        Engine.Seconds(0.6f);
+        Press(KeyCode.E);
+        Engine.Seconds(0.4f);
+        for (int i = 0; i < last; i++) Press(KeyCode.RightArrow);
+        Assert.Equal("?", Text(GameMaster.Instance.pauseHandler, "Album/Card Title"));
+        NoErrors();
+    }
+
+    [Fact]
     public void QuitToTitleThenNoLeavesAPauseThatEscapeEnds() {
         Load(GameScenes.FirstLevel);
         Engine.Seconds(3.1f);
