@@ -30,7 +30,8 @@ public class Subtitles : MonoBehaviour
 		for (int j = 1; j < array.GetLength(0); j++)
 		{
 			int result = -1;
-			int.TryParse(array[j, 0], out result);
+			if (!int.TryParse(array[j, 0], out result))
+				result = -1;
 			string text = array[j, num];
 			// Empty cells reuse column 1's text; rows with a non-numeric id are skipped, and a
 			// duplicate id throws.

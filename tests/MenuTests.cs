@@ -341,7 +341,7 @@ public class MenuTests : GameTest {
         UnityEngine.Video.VideoPlayer video = null;
         Engine.Build(() => {
             GameObject go = GameScenes.Go("Cutscene", LevelRoot);
-            subs = GameScenes.Add<Subtitles>(go, "subtitlesCSV", new TextAsset("id,EN,DE\n1,Hello,Hallo\n3,Bye,\n"));
+            subs = GameScenes.Add<Subtitles>(go, "subtitlesCSV", new TextAsset("id,EN,DE\n,Note,\nx,Note,\n1,Hello,Hallo\n3,Bye,\n"));
             video = go.AddComponent<UnityEngine.Video.VideoPlayer>();
             video.clip = new UnityEngine.Video.VideoClip { length = 5 };
         });
