@@ -121,9 +121,10 @@ public class DialogueParser : MonoBehaviour
         if (dialogue[pointer + 1].StartsWith("//needsong"))
         {
             int index = -1;
-            // Text begins after "//needsong "; unparsable text leaves index 0 from TryParse, not
-            // -1.
-            int.TryParse(dialogue[pointer + 1].Substring(11), out index);
+            // Text begins after "//needsong "; a missing or unparsable number leaves index -1,
+            // so the block needs no song.
+            if (!int.TryParse(dialogue[pointer + 1].Substring(Mathf.Min(11, dialogue[pointer + 1].Length)), out index))
+                index = -1;
             if (index == -1)
                 return true;
             return PlayerStats.Instance.songCollection[index];
