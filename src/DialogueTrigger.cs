@@ -36,7 +36,7 @@ public class DialogueTrigger : MonoBehaviour {
         HideInteract();
         dp = GetComponent<DialogueParser>();
         // Squared once to compare against sqrMagnitude, e.g. 3 becomes 9; from here on range holds
-        // the squared value, the gizmo included.
+        // the squared value, so the gizmo draws its root in play mode.
         range *= range;
     }
 
@@ -125,7 +125,7 @@ public class DialogueTrigger : MonoBehaviour {
     void OnDrawGizmos()
     {
         Gizmos.color = Color.blue;
-        Gizmos.DrawWireSphere(transform.position, range);
+        Gizmos.DrawWireSphere(transform.position, Application.isPlaying ? Mathf.Sqrt(range) : range);
         if (useInteractOffset)
         {
             Gizmos.color = Color.yellow;
