@@ -230,7 +230,10 @@ public class FadeLoader : MonoBehaviour {
 
 
         //Load in the new scenes
-        foreach (string scene in fl.loadQueue) {
+        // Read by index, and from the front again after each load, because Preload can queue a
+        // scene (a hard load's at the front) while a load is awaited.
+        for (int i = 0; i < fl.loadQueue.Count; i++) {
+            string scene = fl.loadQueue[i];
             if (!fl.sceneGOs.ContainsKey(scene)) {
                 if (!fl.sceneLinks.ContainsKey(scene)) {
                     fl.sceneLinks.Add(scene, new List<Transition>());
@@ -246,7 +249,7 @@ public class FadeLoader : MonoBehaviour {
 
                 fl.sceneGOs.Add(scene, GameObject.Find(scene));
                 fl.sceneGOs[scene].SetActive(false);
-
+                i = -1;
             }
         }
 
@@ -299,7 +302,8 @@ public class FadeLoader : MonoBehaviour {
     /// something else re-enables them.
     /// </summary>
     private static IEnumerator HardLoadCoroutine(string scene, Vector2 newPos, float fadeOut, float fadeIn) {
-        if (!GameMaster.lowFPSMode) {
+        // A pass still running from an earlier transition loads the queued target itself.
+        if (!GameMaster.lowFPSMode && !fl.isPreloading) {
             //Start preloading connected scenes immediately
             fl.StartCoroutine(PreloadCoroutine());
         }

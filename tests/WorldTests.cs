@@ -106,6 +106,19 @@ public class WorldTests : GameTest {
         NoErrors();
     }
 
+    [Fact]
+    public void DeathWhileANeighbourSceneLoadsStillRespawnsAndFadesIn() {
+        Engine.BuildScenes.Add("Next");
+        Engine.SceneBuilders["Next"] = () => AddLevelRoot("Next");
+        Level(() => Door(Root, 6, "Next", 100));
+        Engine.Steps(15);
+        P.Hurt(P.health);
+        Engine.Seconds(6f);
+        Assert.Equal(0f, Fade);
+        Assert.Single(Engine.FindAll(typeof(GameObject)).Cast<GameObject>(), g => g.name == "Next");
+        NoErrors();
+    }
+
     const string LockedText = "Door\nstart1::\n//need doorKey\n//give doorOpen x\nThe key fits.\n//[leave] OK\nstart1::\nIt is locked.\n//[leave] OK\nleave::\n//close";
 
     /// <summary>A door object that talks with the dialogue above when locked.</summary>
