@@ -139,6 +139,8 @@ public class GameMaster : MonoBehaviour
     void Start()
     {
         SceneManager.sceneLoaded += LoadCheck;
+        // The five slow seconds of CheckFPS are counted from here, not from the start of the run.
+        lastTimeOverThreshold = Time.unscaledTime;
         // A fixed en-US culture makes number formatting and parsing use '.' whatever the system
         // locale.
         System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.GetCultureInfo("en-US");

@@ -157,6 +157,19 @@ public class SaveTests : GameTest {
     }
 
     [Fact]
+    public void LowFpsModeCountsItsFiveSlowSecondsFromTheLevelNotFromTheTitle() {
+        Load(GameScenes.TitleScene);
+        Engine.Seconds(6f);
+        PlayerStats.saveFile = 0;
+        PlayerStats.Load(true);
+        Until(() => Active == GameScenes.FirstLevel);
+        Engine.Seconds(4f, 1 / 30f);
+        Assert.False(GameMaster.lowFPSMode);
+        Engine.Seconds(1.5f, 1 / 30f);
+        Assert.True(GameMaster.lowFPSMode);
+    }
+
+    [Fact]
     public void J11_TheDemoEndOpensItsLinkThenRestartsKeepingAchievements() {
         Engine.SceneBuilders["DemoEnd"] = () => {
             Transform root = GameScenes.AddLevelRoot("DemoEnd").transform;
