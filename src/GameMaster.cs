@@ -435,7 +435,8 @@ public class GameMaster : MonoBehaviour
     static IEnumerator RestoreTime(float seconds)
     {
         yield return new WaitForSecondsRealtime(seconds);
-        Time.timeScale = 1;
+        // The pause menu keeps time stopped; an overlay pauses without stopping it.
+        Time.timeScale = Instance.isPaused && Instance.overlayWait < 0 ? 0 : 1;
         Instance.stoppedTime = null;
     }
     public static void GetHurt()
