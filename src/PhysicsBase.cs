@@ -361,9 +361,12 @@ public class PhysicsBase : MonoBehaviour {
             count++;
             recast = false;
         for(int i = 0; i < raycasters.Count; i++) {
-            // With followSlope the rays rotate by the ground normal's angle. groundNormal keeps
-            // adding up through the loop, so later rays use the normal found so far.
-            Quaternion gr = Quaternion.Euler(0, 0, Mathf.Atan2(groundNormal.y, groundNormal.x) * Mathf.Rad2Deg);
+            // With followSlope the rays turn with the ground as the sprite does, upright on flat
+            // ground. groundNormal keeps adding up through the loop, so later rays use the normal
+            // found so far.
+            Quaternion gr = groundNormal != Vector2.zero ?
+                Quaternion.Euler(0, 0, Mathf.Atan2(groundNormal.y, groundNormal.x) * Mathf.Rad2Deg - 90)
+                : Quaternion.identity;
             Vector2 resDir = followSlope ? (Vector2)(gr * raycasters[i].mainDirection) : raycasters[i].mainDirection;
             hit = raycasters[i].Raycast(pos + raycasters[i].mainOrigin + normal, resDir);
             if (hit.collider == null || childColliders.Contains(hit.collider)) {

@@ -72,6 +72,21 @@ public class PlayerTests : GameTest {
         NoErrors();
     }
 
+    [Fact]
+    public void SlopeFollowingBodyStaysUprightAgainstAWallOnFlatGround() {
+        PhysicsBase body = null;
+        Level(() => {
+            body = Obj<PhysicsBase>("Crate", 3, "mask", LayerMask.GetMask("Ground"), "followSlope", true);
+            Obj<BoxCollider2D>("Wall", 5).gameObject.layer = LayerMask.NameToLayer("Ground");
+        });
+        Engine.Seconds(1);
+        for (int i = 0; i < 60; i++) { body.velocity.x = .05f; Engine.Step(); }
+        Assert.Equal(FloorTop + .5f, body.transform.position.y, 2);
+        Assert.InRange(body.transform.position.x, 3.9f, 4.01f);
+        Assert.True(body.transform.up.y > .99f);
+        NoErrors();
+    }
+
     static string Hearts() => string.Concat(GameMaster.Instance.health.GetComponentsInChildren<Animator>().Select(h => h.GetBool("empty") ? '-' : '+'));
 
     [Fact]
