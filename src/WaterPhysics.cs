@@ -301,19 +301,19 @@ public class WaterPhysics : MonoBehaviour, ITriggerable {
         if (activeCo != null) {
             StopCoroutine(activeCo);
         }
-        activeCo = StartCoroutine(ChangeLevel(time, 1));
+        activeCo = StartCoroutine(ChangeLevel(time, -1));
     }
 
     public void FillWater(float time) {
         if (activeCo != null) {
             StopCoroutine(activeCo);
         }
-        activeCo = StartCoroutine(ChangeLevel(time, -1));
+        activeCo = StartCoroutine(ChangeLevel(time, 1));
     }
 
     private IEnumerator ChangeLevel(float time, int dir) {
         float splashTime = 0;
-        // dir 1 (DrainWater) raises the surface until bottom reaches -height; dir -1 (FillWater,
+        // dir 1 (FillWater) raises the surface until bottom reaches -height; dir -1 (DrainWater,
         // which OnTrigger calls) lowers it until bottom reaches 0. bottom moves opposite to the
         // surface so the bed stays put.
         while ((bottom < 0 && dir == -1) || (bottom > -height && dir == 1)) {
@@ -342,11 +342,11 @@ public class WaterPhysics : MonoBehaviour, ITriggerable {
     }
 
     public void OnTrigger() {
-        FillWater(changeLevelSpeed);
+        DrainWater(changeLevelSpeed);
     }
 
     public void OffTrigger() {
-        DrainWater(changeLevelSpeed);
+        FillWater(changeLevelSpeed);
     }
 
     private void OnDrawGizmos() {

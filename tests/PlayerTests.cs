@@ -208,6 +208,9 @@ public class PlayerTests : GameTest {
         ((ITriggerable)water).OffTrigger();
         Engine.Seconds(2.5f);
         Assert.InRange(water.transform.position.y, level - 0.1f, level + 0.1f);
+        water.DrainWater(1);
+        Engine.Seconds(1.5f);
+        Assert.InRange(water.transform.position.y, level - 2.1f, level - 1.9f);
         NoErrors();
     }
 }
