@@ -70,8 +70,9 @@ public class Squisher : Springer
                 avgNormal += pb.colNormals[i];
             }
         }
-        // With no ground or platform contacts, colInc is 0 and this divides by zero.
-        avgNormal /= colInc;
+        // With no ground or platform contacts the normal stays zero and the angle is 0, so
+        // landing on flat ground (90) is a sharp change.
+        if (colInc > 0) avgNormal /= colInc;
         float angle = Mathf.Atan2(avgNormal.y, avgNormal.x) * Mathf.Rad2Deg;
 
         return angle;

@@ -166,6 +166,7 @@ public class MechanicsTests : GameTest {
         Press(KeyCode.X);
         Engine.Seconds(.2f);
         Assert.True(ball.transform.position.y > start.y + .2f && ball.transform.position.x > start.x);
+        Assert.True(Until(() => ball.transform.GetChild(0).localScale.x > 1.5f, 1)); // squished on landing
         Engine.Seconds(2);
         Assert.True(Walk(KeyCode.RightArrow, () => P.outOfControl));
         Assert.True(AudioPool.IsPlaying("bounceBackSound"));
