@@ -49,8 +49,8 @@ public class Chain : MonoBehaviour
         line.positionCount = allNodes.Count;
         // Width follows texture height at 180 pixels per unit; a 90 pixel tall texture gives 0.5.
         mainVineWidth = line.material.mainTexture.height/180f;
-        line.startWidth = 1f;
-        line.endWidth   = 1f;
+        line.startWidth = mainVineWidth;
+        line.endWidth   = mainVineWidth;
 
         for (int i = 0; i < connectedNodes; i++)
         {

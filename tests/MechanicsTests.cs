@@ -110,6 +110,7 @@ public class MechanicsTests : GameTest {
         LineRenderer line = vine.GetComponent<LineRenderer>();
         ChainNode fruitNode = vine.transform.GetChild(3).GetComponent<ChainNode>();
         Engine.Seconds(1);
+        Assert.Equal(.5f, line.startWidth); // 90 pixel texture
         Give("sword");
         Press(KeyCode.X);
         Engine.Seconds(.5f);
