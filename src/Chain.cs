@@ -345,8 +345,8 @@ public class Chain : MonoBehaviour
             {
                 vine.allNodes[i].sr.enabled = true;
                 vine.allNodes[i].SetScale(1f);
-                vine.allNodes[i].active = true;
             }
+            vine.allNodes[i].active = true;
         }
 
         vine.connectedNodes = vine.allNodes.Count;

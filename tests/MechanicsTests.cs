@@ -132,6 +132,22 @@ public class MechanicsTests : GameTest {
         NoErrors();
     }
 
+    // J36
+    [Fact]
+    public void PlainLinksOfACutPieceComeBackActiveWhenTheVineRegrows() {
+        Load(FirstLevel);
+        Chain vine = Vine(new Vector2(.8f, StartPos.y + 1.25f), false, C, D, C);
+        ChainNode link = vine.transform.GetChild(2).GetComponent<ChainNode>();
+        Engine.Seconds(1);
+        Give("sword");
+        Give("sharpened");
+        Press(KeyCode.X);
+        Assert.False(link.active);
+        Engine.Seconds(10);
+        Assert.True(link.active);
+        NoErrors();
+    }
+
     // J37
     [Fact]
     public void BouncePadLaunchesThePlayerWhoStepsOnIt() {
