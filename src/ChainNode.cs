@@ -79,7 +79,7 @@ public class ChainNode : PhysicsBase {
 			transform.localScale = new Vector3(0.1f,1,1);
 		} else {
 			sr = GetComponent<SpriteRenderer>();
-			if (ReferenceEquals(null, sr)) {
+			if (sr == null) {
 				sr = gameObject.AddComponent<SpriteRenderer>();
 			}
 			parentChain = GetComponentInParent<Chain>();
