@@ -279,10 +279,10 @@ public class PhysicsBase : MonoBehaviour {
         }
 
         // The result becomes the new velocity only if the push-out did not shorten the move, or if
-        // the first contact is tagged Moving and lies within 90 degrees of the move. Otherwise the
-        // incoming velocity is kept.
+        // the first contact is tagged Moving and its normal lies within 90 degrees of the move.
+        // Otherwise the incoming velocity is kept.
         if((normalAdjust + add).sqrMagnitude - add.sqrMagnitude < 0.0000001f
-            || cols.Count > 0 && cols[0].tag == MOVING && Mathf.Abs(Vector2.Angle(cols[0].offset, move)) < 90f) {
+            || cols.Count > 0 && cols[0].tag == MOVING && Mathf.Abs(Vector2.Angle(colNormals[0], move)) < 90f) {
             v = move;
         }
 
