@@ -285,8 +285,9 @@ public class Chain : MonoBehaviour
         {
             if(disNodes != vine.disconnectedNodes.Count)
             {
-                // A further cut while waiting pushes the regrow time back by vineLifetime.
-                start += vine.vineLifetime;
+                // A further cut while waiting pushes the regrow time back by vineLifetime, and at
+                // least until the new piece has decayed.
+                start = Mathf.Max(start + vine.vineLifetime, Time.time + vine.vineDecayRate);
                 disNodes = vine.disconnectedNodes.Count;
             }
             yield return null;
