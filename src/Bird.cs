@@ -260,20 +260,20 @@ public class Bird : MonoBehaviour, InventoryItem
 
 	public void RemoveObjectAt(Vector2 pos, Bird.BirdActionDelegate action = null, bool destroy = true)
 	{
-		this.hasTarget = true;
-		this.movingTo = pos;
 		// A running carry or remove is waited out rather than stopped, so drops queue behind
-		// pickups.
+		// pickups; RemoveCo takes up its point only once it starts.
 		if (this.routine == null)
 		{
-			this.routine = base.StartCoroutine(this.RemoveCo(action, destroy));
+			this.routine = base.StartCoroutine(this.RemoveCo(pos, action, destroy));
 			return;
 		}
-		base.StartCoroutine(this.QueueRemove(this.RemoveCo(action, destroy)));
+		base.StartCoroutine(this.QueueRemove(this.RemoveCo(pos, action, destroy)));
 	}
 
-	private IEnumerator RemoveCo(Bird.BirdActionDelegate action = null, bool destroy = true)
+	private IEnumerator RemoveCo(Vector2 pos, Bird.BirdActionDelegate action = null, bool destroy = true)
 	{
+		this.hasTarget = true;
+		this.movingTo = pos;
 		while (this.hasTarget)
 		{
 			yield return null;

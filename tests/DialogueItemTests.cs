@@ -154,6 +154,16 @@ public class DialogueItemTests : GameTest {
         Assert.Null(bird.carriedObject);
         Engine.Step();
         Assert.False(gem);
+
+        // A drop asked for while the bird still flies to a pickup waits for the pickup there.
+        Engine.Build(() => gem = At("Gem", 4).transform);
+        Vector2 pickup = gem.position;
+        bird.CarryObjectAt(pickup, gem, Vector2.zero, () => done++);
+        bird.RemoveObjectAt(drop, () => done++);
+        Until(() => done > 2);
+        Assert.True(Vector2.Distance(bird.transform.position, pickup) < 1f);
+        Until(() => done > 3);
+        Assert.True(Vector2.Distance(bird.transform.position, drop) < 1f);
         NoErrors();
     }
 
