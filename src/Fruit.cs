@@ -19,10 +19,9 @@ public class Fruit : SquishyBall {
 	private void Awake () {
 		// Instance ID keeps the looping squish sound name unique per fruit.
 		soundName = "Squish - " + GetInstanceID();
-		// GameObject.Find searches the whole scene and returns only active objects, so these
-		// particle objects must be active when Awake runs.
-		popParticles = GameObject.Find("PopParticles");
-		explodeParticles = GameObject.Find("ExplodeParticles");
+		// Each fruit's own particle children; transform.Find also finds them when inactive.
+		popParticles = transform.Find("PopParticles").gameObject;
+		explodeParticles = transform.Find("ExplodeParticles").gameObject;
 		if (explode) {
 			CreateHitboxes();
 		}

@@ -45,12 +45,10 @@ public class MechanicsTests : GameTest {
         return go.transform;
     }
 
-    /// <summary>A vine hanging from top, one node a unit; the particles its fruit shows on popping.</summary>
+    /// <summary>A vine hanging from top, one node a unit.</summary>
     static Chain Vine(Vector2 top, bool bomb, params ChainNode.NodeType[] types) {
         Chain chain = null;
         Engine.Build(() => {
-            Go("PopParticles", Root);
-            Go("ExplodeParticles", Root);
             GameObject go = Go("Vine", Root);
             go.transform.position = top;
             chain = Add<Chain>(go);
