@@ -184,9 +184,9 @@ public class PianoHandler : MonoBehaviour
 
         Instance.backButton.sprite = GameMaster.Instance.menuBackIcons[(int)InputHandler.control];
 
-        // Marking every input as already held means a key or button still down when the piano
-        // opens must be released before it counts as a press.
-        Instance.wasPressed = new bool[8] { true, true, true, true, true, true, true, true };
+        // Marking every input as held, which Update copies to wasPressed, means a key or button
+        // still down when the piano opens must be released before it counts as a press.
+        Instance.isPressed = new bool[8] { true, true, true, true, true, true, true, true };
         Instance.Show();
     }
     private void Show()

@@ -283,6 +283,20 @@ public class PuzzleTests : GameTest {
         Assert.False(PianoHandler.pianoActive || PlayerStats.inDialogue);
         Assert.True(chests[0].anim.GetBool("Active"));
         Assert.DoesNotContain("Cheater", Steamworks.SteamUserStats.Unlocked);
+        // A pad's close (B) held as the piano opens counts only once let go.
+        Input.SetJoysticks("Pad");
+        Input.SetAxis("B", 1);
+        Input.SetAxis("Y", 1);
+        Engine.Steps(3);
+        Assert.True(PianoHandler.pianoActive);
+        Input.ReleaseAll();
+        Engine.Step();
+        Input.SetAxis("B", 1);
+        Engine.Step();
+        Input.ReleaseAll();
+        Input.SetJoysticks();
+        Engine.Step();
+        Assert.False(PianoHandler.pianoActive);
         Press(KeyCode.Space);
         foreach (KeyCode k in new[] { KeyCode.C, KeyCode.D, KeyCode.E }) Press(k);
         Engine.Step();
