@@ -136,10 +136,11 @@ public class Cauldron : DialogueParser {
 
 	private void OnDrawGizmos () {
 		Gizmos.color = Color.magenta;
-		Vector2 middle = (Vector2)transform.position + dropStart;
+		// Start has already turned the offsets into world positions while playing.
+		Vector2 middle = Application.isPlaying ? dropStart : (Vector2)transform.position + dropStart;
 		Vector2 left = middle + new Vector2(-xRange, 0);
 		Vector2 right = middle + new Vector2(xRange, 0);
-		Vector2 end = new Vector2(middle.x, transform.position.y + dropStopY);
+		Vector2 end = new Vector2(middle.x, Application.isPlaying ? dropStopY : transform.position.y + dropStopY);
 		Gizmos.DrawWireSphere(middle, 0.15f);
 		Gizmos.DrawWireSphere(left, 0.05f);
 		Gizmos.DrawWireSphere(right, 0.05f);
