@@ -120,9 +120,9 @@ public class Coin : PhysicsBase {
             velocity.x = 0;
         }
         // The 0.2 second delay keeps the launch contact from counting as a bounce. Force starts at
-        // 15 and drops by 5 each bounce, so 10, 5 and then 0.
+        // 15 and drops by 5 each bounce, so 10, 5 and then 0, never below 0.
         if (cols.Count > 0 && Time.time - keyTime > 0.2f) {
-            bounceForce -= bounceDiminish;
+            bounceForce = Mathf.Max(0f, bounceForce - bounceDiminish);
             AddImpulse(colNormals[0].normalized * bounceForce * Time.fixedDeltaTime);
             if (bounceParticleEffect) {
                 CreateEffect(bounceParticleEffect);

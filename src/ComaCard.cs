@@ -77,6 +77,10 @@ public class ComaCard : PhysicsBase {
 		CameraMovement.onScreenTransition += HideInteract;
 	}
 
+	void OnDestroy () {
+		CameraMovement.onScreenTransition -= HideInteract;
+	}
+
 	/// <summary>
 	/// Skips the first enable, which runs before Start; later enables reset the bounce state and
 	/// drop the card from spawnPoint with a weaker bounce force.
@@ -143,9 +147,8 @@ public class ComaCard : PhysicsBase {
 		// The 0.2 second gap after keyTime keeps the card from bouncing off contacts right after a
 		// launch or respawn.
 		if (cols.Count > 0 && Time.time - keyTime > 0.2f) {
-			// Each bounce is 2 weaker: from 15 the impulses are 13, 11, 9, 7, 5, and they turn
-			// negative by the eighth bounce.
-			bounceForce -= bounceDiminish;
+			// Each bounce is 2 weaker: from 15 the impulses are 13, 11, 9, 7, 5, never below 0.
+			bounceForce = Mathf.Max(0f, bounceForce - bounceDiminish);
 			AddImpulse (colNormals [0].normalized * bounceForce * Time.fixedDeltaTime);
 
 			if (bounceParticleEffect)
