@@ -270,7 +270,7 @@ public class MusicNote : MonoBehaviour
 
         // Angular speed matching the straight-line approach speed so the entry into the circle is
         // smooth.
-        startSpeed = radius / speedToTan;
+        startSpeed = speedToTan / radius;
 
         if(musicOrbNotes.Count > 0)
         {
