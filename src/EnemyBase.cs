@@ -118,7 +118,7 @@ public class EnemyBase : Breakable {
 			SetBounds(sb.center - boundsOffset, sb.center + boundsOffset);
 		}
 		anim = GetComponent<Animator>();
-		hasMovingParameter = HasParameter(MOVING);
+		hasMovingParameter = anim && HasParameter(MOVING);
 		player = NewPlayer.Instance;
 		// Squared once here, so Start must not run twice or the range gets squared again.
 		activateRange *= activateRange; // stored as square

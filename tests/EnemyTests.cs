@@ -113,6 +113,21 @@ public class EnemyTests : GameTest {
     }
 
     [Fact]
+    public void EnemyWithoutAnAnimatorStillSensesThePlayer() {
+        EnemyBase e = null;
+        Arena(sb => {
+            GameObject go = Go("Plain Enemy", sb);
+            go.layer = L("Enemy");
+            go.transform.position = StartPos + new Vector2(3, 0);
+            go.AddComponent<SpriteRenderer>();
+            e = Add<EnemyBase>(go, "mask", LayerMask.GetMask("Ground", "Platform"));
+        });
+        for (int i = 0; i < 120 && !e.isAttacking; i++) Engine.Step();
+        Assert.True(e.isAttacking);
+        NoErrors();
+    }
+
+    [Fact]
     public void QueenBeeFightLimitsHivesAndItsDeathDropsTheGrindstone() {
         JellyBee queen = null;
         BeeHive hive = null;
