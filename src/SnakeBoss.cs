@@ -125,6 +125,7 @@ public class SnakeBoss : BossBase {
             Destroy(spiderPool[i].gameObject);
         }
         spiderPool.Clear();
+        currentSpiders = 0;
         base.KillPlayer();
     }
     protected override void KillBoss() {
@@ -181,6 +182,7 @@ public class SnakeBoss : BossBase {
                 GameObject oldSpider = spiderPool[i];
                 spiderPool[i] = newSpider;
                 Destroy(oldSpider);
+                currentSpiders--;
         }
 
         // With the spider limit reached, another random attack runs in its place; this can pick
@@ -205,6 +207,7 @@ public class SnakeBoss : BossBase {
             for (int j = 0; j < spiderPool.Count; j++) {
                 if (spiderPool[j].activeInHierarchy) continue;
                 spiderPool[j].SetActive(true);
+                currentSpiders++;
                 spiderPool[j].GetComponent<Spider>().Teleport(spawnPos);
                 spiderPool[j].GetComponent<Spider>().AddImpulse(new Vector2(Random.Range(-20f, 20f) * Time.fixedDeltaTime, 0));
                 break;

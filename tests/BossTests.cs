@@ -324,6 +324,13 @@ public class BossTests : GameTest {
         snake.GetComponent<BossAnimatorFunctions>().RemoveObject1();
         Hit(snake);
         Assert.Equal(1, Phase(snake));
+        for (int i = 0; i < 3; i++) {
+            snake.StartCoroutine("SpitSpider");
+            Run(snake, 2, () => !a.GetBool("Spitting"));
+        }
+        snake.StartCoroutine("SpitSpider");
+        Assert.False(a.GetBool("Spitting"));
+        Run(snake, 10, () => !Busy(snake));
         PlayerDies();
         Assert.Equal(0, Phase(snake));
         RollableFatty next = Object.FindObjectOfType<RollableFatty>();
