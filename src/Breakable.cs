@@ -101,9 +101,9 @@ public class Breakable : Attackable
     public void KillObject()
     {
         if (health <= 0) { return; }
-        // Setting health to 1 rather than 0 lets the break path run; health already at zero means
-        // it is broken and the call does nothing.
-        health = 1;
+        // Health goes to zero as on a breaking hit, so a second call or a re-enable finds it
+        // broken and does nothing.
+        health = 0;
         BreakObject(GetComponent<BoxCollider2D>());
     }
 

@@ -36,7 +36,7 @@ public class EnemyGate : MonoBehaviour {
 
                 BreakTrigger bt = requiredBreakables[i].GetComponent<BreakTrigger>();
                 if(bt && PlayerStats.FindTrigger(bt)) {
-                    totalBroken++;
+                    Advance();
                 }
             }
         }

@@ -239,6 +239,34 @@ public class MechanicsTests : GameTest {
         NoErrors();
     }
 
+    // J38
+    [Fact]
+    public void KilledCratesDropOnceAndStillOpenTheirGateAfterASaveIsLoaded() {
+        WoodenBox a = null, b = null;
+        Animator gate = null;
+        Level(() => {
+            Transform screen = ScreenAt(StartPos);
+            a = Crate<WoodenBox>(screen, 3f, 2);
+            b = Crate<WoodenBox>(screen, -3f, 1);
+            Add<CoinHolder>(a.gameObject);
+            foreach (WoodenBox c in new[] { a, b }) Add<BreakTrigger>(c.gameObject, "refresh", TriggerRefresh.NewSave);
+            gate = Go("Gate", Root).AddComponent<Animator>();
+            Add<EnemyGate>(Go("Enemy Gate", screen), "requiredBreakables", new Breakable[] { a, b }, "gateAnimationTrigger", Add<AnimationTrigger>(gate.gameObject));
+        });
+        Engine.Seconds(.5f);
+        a.KillObject();
+        a.KillObject();
+        Assert.Single(Object.FindObjectsOfType<Coin>());
+        b.KillObject();
+        Engine.Seconds(.5f);
+        PlayerStats.Save();
+        PlayerStats.Load(true);
+        Engine.Seconds(3f);
+        Assert.False(a.gameObject.activeSelf || b.gameObject.activeSelf);
+        Assert.True(Until(() => gate.GetBool("Active"), 3));
+        NoErrors();
+    }
+
     // J38, Breakable.cs:199
     [Fact]
     public void HitSparkReusedWhileShowingStaysItsFullTime() {
