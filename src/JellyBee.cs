@@ -254,10 +254,10 @@ public class JellyBee : EnemyBase {
             StartCoroutine(DisableHurtBox());
 
             // Knockback points away from the player on each axis; a zero difference on an axis
-            // divides zero by zero.
+            // gives no knockback on it.
             hitSpeed = new Vector2(
-                (-(playerDifference.x / Mathf.Abs(playerDifference.x)) * hitForce),
-                (-(playerDifference.y / Mathf.Abs(playerDifference.y)) * hitForce)
+                (-System.Math.Sign(playerDifference.x) * hitForce),
+                (-System.Math.Sign(playerDifference.y) * hitForce)
             );
 
             if (isAttacking) {

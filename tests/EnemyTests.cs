@@ -109,6 +109,13 @@ public class EnemyTests : GameTest {
         Assert.Equal(2, b.health);
         Engine.Seconds(4);
         Assert.InRange(b.transform.position.x - p.transform.position.x, -3f, 3f);
+        b.activateRange = 0;
+        Engine.Seconds(1);
+        Slash(b);
+        Assert.Equal(1, b.health);
+        Vector3 hitAt = b.transform.position;
+        Engine.Seconds(1);
+        Assert.True((b.transform.position - hitAt).magnitude > 0.1f);
         NoErrors();
     }
 
