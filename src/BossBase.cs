@@ -196,10 +196,10 @@ public class BossBase : Attackable {
       return;
     Vector2 p = NewPlayer.Instance.swingBox.position;
     Vector2 hurtPosition = (Vector2)hurtBox.transform.position + hurtBox.offset;
-    // The box is treated as extending a full size from its centre on each side, scaled by the
-    // absolute transform scale so a flipped object still gives min below max.
-    Vector2 max = hurtPosition + hurtBox.size * (Vector2)V3Abs(hurtBox.transform.localScale);
-    Vector2 min = hurtPosition - hurtBox.size * (Vector2)V3Abs(hurtBox.transform.localScale);
+    // The box extends half its size from its centre on each side, scaled by the absolute
+    // transform scale so a flipped object still gives min below max.
+    Vector2 max = hurtPosition + hurtBox.size / 2 * (Vector2)V3Abs(hurtBox.transform.localScale);
+    Vector2 min = hurtPosition - hurtBox.size / 2 * (Vector2)V3Abs(hurtBox.transform.localScale);
     if (p.x > min.x && p.y > min.y && p.x < max.x && p.y < max.y && !isSinging)
     {
       health--;

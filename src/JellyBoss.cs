@@ -182,11 +182,11 @@ public class JellyBoss : BossBase
 
         Vector2 hitPos = NewPlayer.Instance.swingBox.position;
         
-        // Despite the name this is the box centre; the test area spans a full size each way, twice
-        // the box size.
+        // Despite the name this is the box centre; the test area spans half the size each way, the
+        // box itself.
         Vector2 max = (Vector2)hurtBox.transform.position + hurtBox.offset;
-        Vector2 hitMax = max + hurtBox.size;
-        Vector2 hitMin = max - hurtBox.size;
+        Vector2 hitMax = max + hurtBox.size / 2;
+        Vector2 hitMin = max - hurtBox.size / 2;
 
         // Hits are ignored while singing and during the invulnerability window.
         if (hitPos.x > hitMin.x && hitPos.y > hitMin.y && hitPos.x < hitMax.x && hitPos.y < hitMax.y && !isSinging)

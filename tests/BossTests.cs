@@ -26,8 +26,8 @@ public class BossTests : GameTest {
         return boss;
     }
 
-    /// <summary>A swing from beside the boss's hurt box.</summary>
-    static void Hit(BossBase boss) => Swing(((BoxCollider2D)Get(boss, "hurtBox")).transform.position);
+    /// <summary>A swing from beside the boss's hurt box, landing dx to the right of its centre.</summary>
+    static void Hit(BossBase boss, float dx = 0) => Swing(((BoxCollider2D)Get(boss, "hurtBox")).transform.position + Vector3.right * dx);
 
     static void Swing(Vector3 at) {
         NewPlayer p = NewPlayer.Instance;
@@ -256,6 +256,8 @@ public class BossTests : GameTest {
         Leave();
         Intro(jelly);
         Assert.False(wall.activeSelf);
+        Hit(jelly, -1.2f);
+        Assert.Equal(2, (int)Get(jelly, "health"));
         Hit(jelly);
         Assert.Equal(1, (int)Get(jelly, "health"));
         PlayerDies();
@@ -322,6 +324,8 @@ public class BossTests : GameTest {
         Intro(snake);
         Assert.Equal(fatty.transform.position.x, snake.transform.position.x, 1);
         snake.GetComponent<BossAnimatorFunctions>().RemoveObject1();
+        Hit(snake, -1.2f);
+        Assert.Equal(0, Phase(snake));
         Hit(snake);
         Assert.Equal(1, Phase(snake));
         for (int i = 0; i < 3; i++) {
