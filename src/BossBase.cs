@@ -263,7 +263,7 @@ public class BossBase : Attackable {
   {
     if (bossTitle)
     {
-      Destroy(bossTitle);
+      Destroy(bossTitle.gameObject);
       bossTitle = null;
     }
     if (activeRoutine != null)

@@ -43,7 +43,7 @@ public class BossSaveTrigger : Trigger
         {
             Destroy(removeObjects[i]);
         }
-        if(GetComponent<BossBase>().bossTitle)Destroy(GetComponent<BossBase>().bossTitle);
+        if(GetComponent<BossBase>().bossTitle)Destroy(GetComponent<BossBase>().bossTitle.gameObject);
         // Also destroys this object.
         Destroy(gameObject);
     }

@@ -313,7 +313,7 @@ public class BossTests : GameTest {
             fatty = Add<RollableFatty>(Go("Fatty", sb), "mask", LayerMask.GetMask("Ground"), "canBeEaten", true);
             fatty.transform.position = StartPos + new Vector2(6, 0);
             snake = Boss<SnakeBoss>(sb, StartPos + new Vector2(4, 3), "dialogueRange", 6f, "minX", 2f, "maxX", 12f, "fatty", fatty, "fattyPrefab", fat,
-                "totalSpiders", 3, "spiderPrefab", spider.transform);
+                "totalSpiders", 3, "spiderPrefab", spider.transform, "bossTitle", Anim("Boss Title", sb));
             snake.GetComponent<BossAnimatorFunctions>().object1 = fatty.gameObject;
             PlayerStats.Instance.AddItem("RollableFatty");
         });
@@ -328,6 +328,7 @@ public class BossTests : GameTest {
         Assert.Equal(0, Phase(snake));
         Hit(snake);
         Assert.Equal(1, Phase(snake));
+        Assert.Null(GameObject.Find("Boss Title"));
         for (int i = 0; i < 3; i++) {
             snake.StartCoroutine("SpitSpider");
             Run(snake, 2, () => !a.GetBool("Spitting"));
