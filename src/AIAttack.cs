@@ -101,8 +101,9 @@ public class AIAttack : MonoBehaviour {
         // Velocity is stored per fixed step; a speed of 10 at 0.02 s steps moves 0.2 units each
         // FixedUpdate.
         velocity = v * Time.fixedDeltaTime;
-        // Two raycasters are added on each activation and cleared on deactivation, so rays[0] and
-        // rays[1] belong to the current shot.
+        // Old raycasters are cleared and two added on each activation, so rays[0] and rays[1]
+        // belong to the current shot.
+        rays.Clear();
         if (v != Vector2.zero && dieOnImpact) {
             rays.Add(new Raycaster());
             rays.Add(new Raycaster());

@@ -342,7 +342,7 @@ public class BirdBoss : BossBase
         for (int i = 0; i < waspPool.Count; i++)
         {
             // Only active wasps are killed; inactive pool entries are left alone.
-            if (waspPool[i].GetComponent<JellyBee>().enabled)
+            if (waspPool[i].GetComponent<JellyBee>().isActiveAndEnabled)
             {
                 waspPool[i].GetComponent<JellyBee>().KillObject();
             }
@@ -488,7 +488,7 @@ public class BirdBoss : BossBase
                 float height = transform.position.y + debrisYs[j];
                 // Each row starts 5 units behind the boss on the side opposite the blow and 1.75
                 // units further back per row, with ±0.5 jitter.
-                float x = transform.position.x - (dir * 5f + i * 1.75f) + Random.Range(-.5f, .5f);
+                float x = transform.position.x - dir * (5f + i * 1.75f) + Random.Range(-.5f, .5f);
                 debrisPool[debIndex].Launch(debrisGraphics[Random.Range(0, debrisGraphics.Count)], dir, height, x);
                 // Reuses the pool round-robin, so an object still in flight can be relaunched.
                 debIndex = (debIndex + 1) % debrisPool.Count;

@@ -104,6 +104,7 @@ public class BossBase : Attackable {
     activated = false;
     isSinging = false;
     dying = false;
+    firstAttack = true;
     nextAttackTime = 0f;
     // The setter already stops the old coroutine; assigning null here clears it.
     if (activeRoutine != null)

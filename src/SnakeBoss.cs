@@ -130,7 +130,7 @@ public class SnakeBoss : BossBase {
     }
     protected override void KillBoss() {
         for (int i = 0; i < spiderPool.Count; i++) { 
-            if (spiderPool[i].GetComponent<Spider>().enabled) spiderPool[i].GetComponent<Spider>().KillObject();
+            if (spiderPool[i].GetComponent<Spider>().isActiveAndEnabled) spiderPool[i].GetComponent<Spider>().KillObject();
         }
         base.KillBoss();
     }
