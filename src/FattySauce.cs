@@ -40,7 +40,7 @@ public class FattySauce : Trigger
                 fallGrav = target.persistentForce.y;
         }
         // Distance in 2D against tRangeSqr.
-        return ((Vector2)target.transform.position - (Vector2)transform.position - Vector2.up * triggerPosition).sqrMagnitude < tRangeSqr;
+        return ((Vector2)target.transform.position - TriggerPoint).sqrMagnitude < tRangeSqr;
     }
 
     protected override void Activate()
@@ -62,7 +62,7 @@ public class FattySauce : Trigger
         float defaultGrav = target.persistentForce.y;
         target.persistentForce.y = fallGrav;
         target.playerDrag = dragForce;
-        while (((Vector2)target.transform.position - (Vector2)transform.position - Vector2.up * triggerPosition).sqrMagnitude < tRangeSqr)
+        while (((Vector2)target.transform.position - TriggerPoint).sqrMagnitude < tRangeSqr)
             yield return null;
         inCoroutine = false;
         target.persistentForce.y = defaultGrav;

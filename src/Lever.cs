@@ -49,7 +49,7 @@ public class Lever : Trigger
             return false;
         // Only the player's attack swing box within triggerRange flips the lever.
         if(NewPlayer.Instance.isAttacking)
-            return (((Vector2)NewPlayer.Instance.swingBox.position) - (Vector2)transform.position - Vector2.up * triggerPosition).magnitude < triggerRange;
+            return (((Vector2)NewPlayer.Instance.swingBox.position) - TriggerPoint).magnitude < triggerRange;
         return false;
     }
 

@@ -49,7 +49,7 @@ public class ScreenChangeAction : Trigger
             // false, so base Activate and refresh never run in this mode.
             foreach (Transform target in GameMaster.Instance.frameActivators)
             {
-                if (((Vector2)target.position - (Vector2)transform.position - Vector2.up * triggerPosition).sqrMagnitude < tRangeSqr)
+                if (((Vector2)target.position - TriggerPoint).sqrMagnitude < tRangeSqr)
                 {
                     // The player is skipped while disabled; other activators always jump.
                     if (target != NewPlayer.Instance.transform || !NewPlayer.Instance.disabled)

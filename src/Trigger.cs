@@ -51,6 +51,13 @@ public class Trigger : MonoBehaviour
         }
     }
 
+    /// <summary>The point triggerPosition above the trigger, where the gizmo draws the range and
+    /// range checks measure from.</summary>
+    protected Vector2 TriggerPoint
+    {
+        get { return (Vector2)transform.position + Vector2.up * triggerPosition; }
+    }
+
     public void SetStartPos()
     {
         startPos = new Vector3(transform.position.x, transform.position.y + triggerPosition, transform.position.z);
@@ -174,7 +181,7 @@ public class Trigger : MonoBehaviour
         // Squared distance avoids a square root. At range 3, the player must be closer than 3
         // units (squared 9) to the point triggerPosition above the trigger, and a disabled player
         // never triggers.
-        return ((Vector2)NewPlayer.Instance.transform.position - (Vector2)transform.position - Vector2.up * triggerPosition).sqrMagnitude < tRangeSqr && !NewPlayer.Instance.disabled;
+        return ((Vector2)NewPlayer.Instance.transform.position - TriggerPoint).sqrMagnitude < tRangeSqr && !NewPlayer.Instance.disabled;
     }
 
     protected virtual void Activate()
