@@ -115,7 +115,7 @@ public class Bird : MonoBehaviour, InventoryItem
 
 	private void Update()
 	{
-		this.flip = Mathf.Lerp(this.flip, (float)this.player.GetComponent<NewPlayer>().faceDir, Time.deltaTime * 5f);
+		this.flip = Mathf.Lerp(this.flip, this.player.GetComponent<NewPlayer>().faceDir, Time.deltaTime * 5f);
 		if (this.free)
 		{
 			this.Flutter();
@@ -161,14 +161,13 @@ public class Bird : MonoBehaviour, InventoryItem
 	    {
 	        DontDestroyOnLoad(this);
 	    }
-		SpriteRenderer component = base.GetComponent<SpriteRenderer>();
-		component.sortingLayerName = "Player";
-		component.sortingOrder = 0;
-		DialogueParser component2 = base.GetComponent<DialogueParser>();
-		component2.enabled = false;
-		DialogueTrigger component3 = base.GetComponent<DialogueTrigger>();
-		component3.DestroyInteract();
-		component3.enabled = false;
+		SpriteRenderer sr = base.GetComponent<SpriteRenderer>();
+		sr.sortingLayerName = "Player";
+		sr.sortingOrder = 0;
+		base.GetComponent<DialogueParser>().enabled = false;
+		DialogueTrigger dialogueTrigger = base.GetComponent<DialogueTrigger>();
+		dialogueTrigger.DestroyInteract();
+		dialogueTrigger.enabled = false;
 		this.rootOffset = new Vector2(-0.75f, 0.75f);
 	}
 
@@ -186,10 +185,10 @@ public class Bird : MonoBehaviour, InventoryItem
 			return;
 		}
 		this.carriedObject = obj;
-		PhysicsBase component = obj.GetComponent<PhysicsBase>();
-		if (component)
+		PhysicsBase physics = obj.GetComponent<PhysicsBase>();
+		if (physics)
 		{
-			component.enabled = false;
+			physics.enabled = false;
 		}
 		obj.parent = this.tetherPoint.transform;
 		obj.localPosition = localPos;
@@ -243,10 +242,10 @@ public class Bird : MonoBehaviour, InventoryItem
 		else
 		{
 			Debug.Log("attempting to not destroy: + " + this.carriedObject.gameObject.name);
-			PhysicsBase component = this.carriedObject.GetComponent<PhysicsBase>();
-			if (component)
+			PhysicsBase physics = this.carriedObject.GetComponent<PhysicsBase>();
+			if (physics)
 			{
-				component.RemoveTether(base.transform);
+				physics.RemoveTether(base.transform);
 				Debug.Log("attempting to remove tether: + " + this.carriedObject.gameObject.name);
 			}
 			else
@@ -299,9 +298,9 @@ public class Bird : MonoBehaviour, InventoryItem
 
 	private void FollowPlayer()
 	{
-		Vector2 vector = (!this.hasTarget) ? ((Vector2)this.player.position + this.offset) : this.movingTo;
+		Vector2 target = (!this.hasTarget) ? ((Vector2)this.player.position + this.offset) : this.movingTo;
 		// Squared distance, so minDist 0.5 means about 0.71 units.
-		this.dist = ((Vector2)base.transform.position - vector).sqrMagnitude;
+		this.dist = ((Vector2)base.transform.position - target).sqrMagnitude;
 		if (this.dist > this.minDist)
 		{
 			this.speed = Mathf.Lerp(this.speed, this.maxSpeed, Time.deltaTime);
@@ -311,17 +310,16 @@ public class Bird : MonoBehaviour, InventoryItem
 			this.hasTarget = false;
 			this.speed = Mathf.Lerp(this.speed, this.minSpeed, Time.deltaTime);
 		}
-		Vector3 position = Vector2.Lerp(base.transform.position, vector, Time.deltaTime * this.speed);
-		base.transform.position = position;
+		base.transform.position = Vector2.Lerp(base.transform.position, target, Time.deltaTime * this.speed);
 	}
 
 	private void RotateTether()
 	{
-		float z = this.tetherPoint.transform.eulerAngles.z;
-		Vector2 vector = base.transform.position - this.tetherPoint.transform.position;
+		float angle = this.tetherPoint.transform.eulerAngles.z;
+		Vector2 toBird = base.transform.position - this.tetherPoint.transform.position;
 		// Converts to degrees and subtracts 90 so the tether's local up points toward the bird.
-		float to = Mathf.Atan2(vector.y, vector.x) * 57.29578f - 90f;
-		this.tetherPoint.transform.eulerAngles = new Vector3(0f, 0f, Mathf.LerpAngle(z, to, Time.deltaTime * 5f));
+		float targetAngle = Mathf.Atan2(toBird.y, toBird.x) * Mathf.Rad2Deg - 90f;
+		this.tetherPoint.transform.eulerAngles = new Vector3(0f, 0f, Mathf.LerpAngle(angle, targetAngle, Time.deltaTime * 5f));
 	}
 
 	public void OnInstantiate()
