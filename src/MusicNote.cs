@@ -22,8 +22,8 @@ public class MusicNote : MonoBehaviour
     private float getToFinalPoint = 0.25f;
     private float growSize = 1.2f;
     private float pullOutDistance = 0.3f;
-    private float pullOutSpeed = 1f;
-    private float moveInSpeed = 0.1f;
+    private float pullOutDuration = 1f;
+    private float moveInDuration = 0.1f;
     private int unlockSong;
     
     private int noteIndex;
@@ -149,14 +149,13 @@ public class MusicNote : MonoBehaviour
             pullOutTarget = new Vector3(Mathf.Cos(targetAngle), Mathf.Sin(targetAngle)) * (radius + pullOutDistance) + targetPos;
             startCrashPos = new Vector3(Mathf.Cos(targetAngle), Mathf.Sin(targetAngle)) * radius + targetPos;
         }
-        // pullOutSpeed is a duration in seconds, not a speed; same for moveInSpeed.
-        float newColPer = (Time.time - startCrashTime) / pullOutSpeed;
+        float pullOutPer = (Time.time - startCrashTime) / pullOutDuration;
 
-        if(newColPer < 1f)
+        if(pullOutPer < 1f)
         {
             
-            transform.position = Vector3.Lerp(startCrashPos, pullOutTarget, newColPer);
-            transform.localScale = Vector3.Lerp(Vector3.one, Vector3.one * growSize, newColPer);
+            transform.position = Vector3.Lerp(startCrashPos, pullOutTarget, pullOutPer);
+            transform.localScale = Vector3.Lerp(Vector3.one, Vector3.one * growSize, pullOutPer);
         }
         else
         {
@@ -166,7 +165,7 @@ public class MusicNote : MonoBehaviour
                 combine.SetValue(animator);
             }
 
-            float movePer = (Time.time - moveInTime) / moveInSpeed;
+            float movePer = (Time.time - moveInTime) / moveInDuration;
             transform.position = Vector3.Lerp(pullOutTarget, targetPos, movePer);
 
             if(movePer >= 1f)
