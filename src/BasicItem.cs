@@ -46,10 +46,10 @@ public class BasicItem : MonoBehaviour, InventoryItem {
         // The sprite is looked up again for each write, so the first child sprite found is the one
         // changed.
         if(null != spr && changeSortingLayer) {
-            string name = Bird.Instance.GetComponent<SpriteRenderer>().sortingLayerName;
+            string sortingLayer = Bird.Instance.GetComponent<SpriteRenderer>().sortingLayerName;
             int order = Bird.Instance.GetComponent<SpriteRenderer>().sortingOrder;
 
-            GetComponentInChildren<SpriteRenderer>().sortingLayerName = name;
+            GetComponentInChildren<SpriteRenderer>().sortingLayerName = sortingLayer;
             GetComponentInChildren<SpriteRenderer>().sortingOrder = order;
         }
         // PlayGet runs as the callback passed with the item's position and offset.

@@ -49,9 +49,9 @@ public class BrainItem : DialogueParser {
 			// If the bird already holds another brain, that one is dropped and returned to its own
 			// spot before this one is carried.
 			if(Bird.Instance.carriedObject && Bird.Instance.carriedObject.Find("BrainHookDialogue") && Bird.Instance.carriedObject.GetComponentInChildren<BrainItem>()) {
-				BrainItem p = Bird.Instance.carriedObject.gameObject.transform.Find("BrainHookDialogue").GetComponent<BrainItem>();
+				BrainItem heldBrain = Bird.Instance.carriedObject.gameObject.transform.Find("BrainHookDialogue").GetComponent<BrainItem>();
 				Bird.Instance.RemoveObject(false);
-				p.Reset();
+				heldBrain.Reset();
 
 				Debug.Log("Remove object");
 			}

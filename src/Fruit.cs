@@ -64,8 +64,8 @@ public class Fruit : SquishyBall {
 			// True when bit i is set in blastLayers; one collider per layer so the blast hits each
 			// layer.
 			if (blastLayers == (blastLayers | (1 << i))) {
-				string name = LayerMask.LayerToName(i);
-				GameObject ch = new GameObject(name + "Attack", typeof(CircleCollider2D));
+				string layerName = LayerMask.LayerToName(i);
+				GameObject ch = new GameObject(layerName + "Attack", typeof(CircleCollider2D));
 				// set radius
 				CircleCollider2D cir = ch.GetComponent<CircleCollider2D>();
 				cir.radius = explodeRadius;

@@ -29,12 +29,12 @@ public class MusicOrb : Breakable {
   }
   // Only the hit distance matters here; if nothing on groundCast lies within 15 units the distance
   // is 0, so the push resolves to maxGrav.
-  RaycastHit2D Rays = Physics2D.Raycast(transform.position, Vector2.down, 15, groundCast);
+  RaycastHit2D groundHit = Physics2D.Raycast(transform.position, Vector2.down, 15, groundCast);
   if (isMagic) {
     // Floats the orb about one unit above ground: at distance 0.6 the push is 0.4, clamped to 0.05
     // upward; at 1.8 it is -0.8, clamped to -0.05.
-    float p = 1 - Rays.distance;
-    persistentForce = new Vector2(0f, Mathf.Clamp(p, startGrav, maxGrav));
+    float push = 1 - groundHit.distance;
+    persistentForce = new Vector2(0f, Mathf.Clamp(push, startGrav, maxGrav));
   }
   base.Update();
  }
