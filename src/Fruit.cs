@@ -107,7 +107,7 @@ public class Fruit : SquishyBall {
 
 	protected override void TriggerBounceBack (float modifier = 1f, float rollBackSpeed = 1f) {
 		// Starts a new squish loop only when this fruit's loop isn't already playing.
-		if (squishSounds.Count > 0f && !AudioPool.IsPlaying(soundName)) {
+		if (squishSounds.Count > 0 && !AudioPool.IsPlaying(soundName)) {
 			AudioPool.PlayLoop(squishSounds[Random.Range(0, squishSounds.Count)], soundName, 1f);
 		}
 		base.TriggerBounceBack(modifier, rollBackSpeed);

@@ -195,7 +195,7 @@ public class SquishyBall : Attackable {
             ray.RemoveFromMask(attackLayer);
         }
         //boing em
-        Vector2 force = (Vector2)(transform.position - pb.transform.position).normalized;
+        Vector2 force = (transform.position - pb.transform.position).normalized;
         force = (force + pb.velocity).normalized;
         // Keeps the knock at least half upward: any lack below 0.5 in y is added to y and taken
         // off x, then y is held between 0.5 and 0.75.
