@@ -12,7 +12,7 @@ public class MusicOrb : Breakable {
  private int unlockSong;
  [Header("Special Settings")]
  public CutsceneTrigger cutscene;
- private float startGrav = -0.05f;
+ private float minGrav = -0.05f;
  private float maxGrav = 0.05f;
  private bool isMagic = true;
  private DialogueParser dp;
@@ -34,7 +34,7 @@ public class MusicOrb : Breakable {
     // Floats the orb about one unit above ground: at distance 0.6 the push is 0.4, clamped to 0.05
     // upward; at 1.8 it is -0.8, clamped to -0.05.
     float push = 1 - groundHit.distance;
-    persistentForce = new Vector2(0f, Mathf.Clamp(push, startGrav, maxGrav));
+    persistentForce = new Vector2(0f, Mathf.Clamp(push, minGrav, maxGrav));
   }
   base.Update();
  }
