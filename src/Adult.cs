@@ -193,7 +193,7 @@ public class Adult : EnemyBase {
         }
         Vector2 dir = (pb.transform.position - transform.position).normalized * deflectForce;
         // The upward part is held between 5 and 10, so a deflected body is always pushed upward.
-        dir.y = Mathf.Clamp(dir.y, 5f, stopRunningAt);
+        dir.y = Mathf.Clamp(dir.y, 5f, 10f);
         // The body's current velocity is cancelled first so the deflect impulse replaces it rather
         // than adding to it.
         pb.AddImpulse(-pb.velocity, false);
