@@ -522,9 +522,9 @@ public class BirdBoss : BossBase
             GameObject g = Instantiate(waspPrefab).gameObject;
             g.GetComponent<JellyBee>().activateRange = 100f;
             g.SetActive(false);
-            GameObject j0j0 = waspPool[j];
+            GameObject oldWasp = waspPool[j];
             waspPool[j] = g;
-            Destroy(j0j0);
+            Destroy(oldWasp);
         }
 
         // Launches one wasp per phase level, from one in phase 0 up to five in phase 4, each using
