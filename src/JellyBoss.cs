@@ -182,11 +182,10 @@ public class JellyBoss : BossBase
 
         Vector2 hitPos = NewPlayer.Instance.swingBox.position;
         
-        // Despite the name this is the box centre; the test area spans half the size each way, the
-        // box itself.
-        Vector2 max = (Vector2)hurtBox.transform.position + hurtBox.offset;
-        Vector2 hitMax = max + hurtBox.size / 2;
-        Vector2 hitMin = max - hurtBox.size / 2;
+        // The test area spans half the size each way from the box centre, the box itself.
+        Vector2 hurtCenter = (Vector2)hurtBox.transform.position + hurtBox.offset;
+        Vector2 hitMax = hurtCenter + hurtBox.size / 2;
+        Vector2 hitMin = hurtCenter - hurtBox.size / 2;
 
         // Hits are ignored while singing and during the invulnerability window.
         if (hitPos.x > hitMin.x && hitPos.y > hitMin.y && hitPos.x < hitMax.x && hitPos.y < hitMax.y && !isSinging)
