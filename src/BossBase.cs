@@ -143,10 +143,10 @@ public class BossBase : Attackable {
   {
     if (Time.time > nextAttackTime && attacksPerPhase.Count > 0)
     {
-      int i = attacksPerPhase[currentPhase].Count;
+      int attackCount = attacksPerPhase[currentPhase].Count;
       // The first attack of each phase is always the last one added for that phase; later ones are
       // random.
-      int idx = firstAttack ? i-1 : Random.Range(0, i);
+      int idx = firstAttack ? attackCount-1 : Random.Range(0, attackCount);
       activeRoutine = StartCoroutine(
         attacksPerPhase[currentPhase][idx]()
       );

@@ -124,9 +124,9 @@ public class DrSmileBoss : BossBase {
       hoverTime = -1f;
       if (attacksSinceFlip < attacksBetween[currentPhase])
       {
-        int i = attacksPerPhase[currentPhase].Count;
+        int attackCount = attacksPerPhase[currentPhase].Count;
         // If it is the first attack of the round, call the last attack instead of a random one.
-        int idx = firstAttack ? i-1 : Random.Range(0, i);
+        int idx = firstAttack ? attackCount-1 : Random.Range(0, attackCount);
         // If the Boss is currently doing the "Up/Down" attack, call that right away
         if (spikesUp)
           idx = 0;     // GroundSpikes function is always the first in the list
