@@ -172,8 +172,7 @@ public class EnemyBase : Breakable {
 	}
 
 	private void SetLayer (string layer, GameObject go) {
-		int l = LayerMask.NameToLayer(layer);
-		go.gameObject.layer = l;
+		go.layer = LayerMask.NameToLayer(layer);
 		for (int i = 0; i < go.transform.childCount; i++) {
 			SetLayer(layer, go.transform.GetChild(i).gameObject);
 		}
@@ -233,7 +232,7 @@ public class EnemyBase : Breakable {
 		probeTriggers = new bool[]{true, true, true, true, false};
 		for (int i = 0; i < probes.Count; i++) {
 			if (probes[i].type == Probe.Type.Attack) {
-				probeTriggers[(int)(Probe.Type.Attack)] = (probes[i].CheckProbe() || probeTriggers[4]);
+				probeTriggers[(int)(Probe.Type.Attack)] = (probes[i].CheckProbe() || probeTriggers[(int)Probe.Type.Attack]);
 			} else {
 				probeTriggers[(int)probes[i].type] = (probes[i].CheckProbe() && probeTriggers[(int)probes[i].type]);
 			}
@@ -293,7 +292,7 @@ public class EnemyBase : Breakable {
 		if (Random.value <= chance) {
 			GameObject orb = Instantiate(GameMaster.Instance.lifeOrbPrefab);
 			LifeOrb lo = orb.GetComponent<LifeOrb>();
-			lo.Init((Vector2)transform.position);
+			lo.Init(transform.position);
 		}
 	}
 
