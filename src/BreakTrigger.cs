@@ -10,7 +10,6 @@ public class BreakTrigger : Trigger {
 
     protected override void Activate() {
         isVisual = true;
-        Breakable breakable = GetComponent<Breakable>();
     }
 
     internal void BreakObject() {

@@ -306,14 +306,12 @@ public class JellyBee : EnemyBase {
     }
 
     private RaycastHit2D HitGround() {
-        RaycastHit2D hit = Physics2D.Raycast(
+        return Physics2D.Raycast(
             transform.position,
             (transform.rotation * Vector3.right),
             0.25f,
             explosionHitMask
         );
-
-        return hit;
     }
 
     private void OnDrawGizmos() {

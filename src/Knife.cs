@@ -38,8 +38,7 @@ public class Knife : MonoBehaviour
     public void Throw(Vector3 pos)
     {
         transform.position = pos;
-        Quaternion newRot = Quaternion.Euler(0f, 0f, Random.Range(0, 360));
-        transform.rotation = newRot;
+        transform.rotation = Quaternion.Euler(0f, 0f, Random.Range(0, 360));
         isThrowing = true;
     }
 
