@@ -49,10 +49,10 @@ public class Dragonfly : MonoBehaviour
 	{
 		// At a random moment within about five seconds, a new turn rate is picked, then smoothed
 		// in by the smoothing factor.
-		counter += 1f * Time.deltaTime;
+		counter += Time.deltaTime;
 		if (counter > Random.Range(0f, 5f))
 		{
-			rotateSpeed = Random.Range(0f - rotateSpeedMax, rotateSpeedMax);
+			rotateSpeed = Random.Range(-rotateSpeedMax, rotateSpeedMax);
 			counter = 0f;
 		}
 		rotateSpeedSmooth += (rotateSpeed - rotateSpeedSmooth) * Time.deltaTime * smoothing;
