@@ -15,7 +15,7 @@ public class ClockAnimationTrigger : AnimationTrigger {
 	/// </summary>
 	public override void OnEnable () {
 		hasBeenTriggered = false;
-		if((int)refresh < 3 && PlayerStats.FindTrigger(this)) {
+		if(refresh < TriggerRefresh.OneTime && PlayerStats.FindTrigger(this)) {
 			AnimatorFunctions af = anim.GetComponent<AnimatorFunctions>();
 			anim.Play(endingAnimation, -1, 1);
 			if(af) {

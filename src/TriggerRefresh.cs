@@ -1,5 +1,5 @@
 /// <summary>
-/// Callers compare these by order; ClockAnimationTrigger writes OneTime as 3.
+/// Callers compare these by order.
 /// </summary>
 public enum TriggerRefresh {
     OnSceneLoad,
