@@ -70,8 +70,8 @@ public class CameraMovement : MonoBehaviour {
   playerRange = new Vector2(active.max.x - active.min.x, active.max.y - active.min.y);
   // Camera centre bounds: a box wider than the view lets the centre range over (width - view)/2
   // each side; a narrower box pins it to the box centre.
-  min = new Vector2(Mathf.Min(active.center.x - ((float)active.width - size.x)/2f, active.center.x), Mathf.Min(active.center.y - ((float)active.height-size.y)/2f, active.center.y));
-  max = new Vector2(Mathf.Max(active.center.x + ((float)active.width - size.x)/2f, active.center.x), Mathf.Max(active.center.y + ((float)active.height-size.y)/2f, active.center.y));
+  min = new Vector2(Mathf.Min(active.center.x - (active.width - size.x)/2f, active.center.x), Mathf.Min(active.center.y - (active.height-size.y)/2f, active.center.y));
+  max = new Vector2(Mathf.Max(active.center.x + (active.width - size.x)/2f, active.center.x), Mathf.Max(active.center.y + (active.height-size.y)/2f, active.center.y));
   // A screen box with children uses its own parallax; otherwise the global set is used and layers
   // are placed at once.
   if (sb.transform.childCount > 0) { //Has its own parallax

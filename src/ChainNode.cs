@@ -184,7 +184,7 @@ public class ChainNode : PhysicsBase {
 	}
 
 	private void KnockPlayer() {
-		NewPlayer.Instance.ThrowPlayer((Vector2)transform.position, 0.5f);
+		NewPlayer.Instance.ThrowPlayer(transform.position, 0.5f);
         // The sound is rate-limited to once per 0.5 s, but the knockback and the chain shake run
         // on every contact.
         if (Time.time - lastKnock > 0.5f) {
@@ -211,7 +211,7 @@ public class ChainNode : PhysicsBase {
 	}
 	public void SetupSquishyBall() {
 		string lookup = isBomb ? "Prefabs/BombFruit" : "Prefabs/BouncyFruit";
-		fruit = (Instantiate(Resources.Load<GameObject>(lookup)) as GameObject).GetComponent<Fruit>();
+		fruit = Instantiate(Resources.Load<GameObject>(lookup)).GetComponent<Fruit>();
 		fruit.transform.parent = transform.root;
 		fruit.Teleport(transform.position);
 		fruit.gameObject.SetActive(false);

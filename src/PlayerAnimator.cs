@@ -61,7 +61,7 @@ public class PlayerAnimator : MonoBehaviour
 		}
 		// Footstep, land and jump effects all index the stepper preset by step.stepperType, so
 		// they run only while the step component exists.
-		if ((bool)NewPlayer.Instance.step)
+		if (NewPlayer.Instance.step)
 		{
 			if (e.Data.Name == "Footstep")
 			{
@@ -291,7 +291,7 @@ public class PlayerAnimator : MonoBehaviour
 
 	private void StepEmit(int count)
 	{
-		if ((bool)StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].stepEmitter)
+		if (StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].stepEmitter)
 		{
 			StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].stepEmitter.Emit(count);
 		}
@@ -299,7 +299,7 @@ public class PlayerAnimator : MonoBehaviour
 
 	private void PoofEmit(int count)
 	{
-		if ((bool)StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].poofEmitter)
+		if (StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].poofEmitter)
 		{
 			StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].poofEmitter.Emit(count);
 		}
@@ -307,7 +307,7 @@ public class PlayerAnimator : MonoBehaviour
 
 	private void SlideEmit(int count)
 	{
-		if ((bool)StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].slideEmitter)
+		if (StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].slideEmitter)
 		{
 			StepperLibrary.sl.stepperPresets[NewPlayer.Instance.step.stepperType].slideEmitter.Emit(count);
 		}

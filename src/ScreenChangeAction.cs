@@ -37,7 +37,7 @@ public class ScreenChangeAction : Trigger
         {
             // Non-instant mode requires newPositionTarget and replaces the authored newPosition
             // with its position.
-            newPosition = (Vector2)newPositionTarget.position;
+            newPosition = newPositionTarget.position;
         }
     }
 

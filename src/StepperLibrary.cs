@@ -80,9 +80,9 @@ public class StepperLibrary : MonoBehaviour
 		}
 		for (int i = 0; i < stepperPresets.Count; i++)
 		{
-			if ((bool)stepperPresets[i].particlePrefab)
+			if (stepperPresets[i].particlePrefab)
 			{
-				CreateParticles(stepperPresets[i], (bool)stepperPresets[i].slidePrefab);
+				CreateParticles(stepperPresets[i], stepperPresets[i].slidePrefab);
 			}
 		}
 		particlesSet = true;
