@@ -84,67 +84,67 @@ public class ScreenBox : MonoBehaviour
 			return;
 		}
 		CameraSettings camset = CameraMovement.c.camset;
-		Vector2 vector = CameraMovement.c.OrthoSize(this.camOrtho);
+		Vector2 viewSize = CameraMovement.c.OrthoSize(this.camOrtho);
 		// If the camera view is wider or taller than the box, the ortho size is shrunk so the view
 		// never exceeds the box.
-		if (vector.x > this.width)
+		if (viewSize.x > this.width)
 		{
 			this.camOrtho = this.width / 2f / Camera.main.aspect;
-			vector = CameraMovement.c.OrthoSize(this.camOrtho);
+			viewSize = CameraMovement.c.OrthoSize(this.camOrtho);
 		}
-		if (vector.y > this.height)
+		if (viewSize.y > this.height)
 		{
 			this.camOrtho = this.height / 2f;
-			vector = CameraMovement.c.OrthoSize(this.camOrtho);
+			viewSize = CameraMovement.c.OrthoSize(this.camOrtho);
 		}
-		List<Transform> list = new List<Transform>();
-		foreach (object obj in base.transform)
+		List<Transform> children = new List<Transform>();
+		foreach (Transform child in base.transform)
 		{
-			list.Add((Transform)obj);
+			children.Add(child);
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < children.Count; i++)
 		{
 			// Only children behind orthoZero get a parallax container; transitions and existing
 			// containers are skipped so a rerun cannot nest them.
-			if (!list[i].GetComponent<Transition>() &&
-			    list[i].position.z < camset.orthoZero &&
-				list[i].name != "ProceduralForegroundContainer")
+			if (!children[i].GetComponent<Transition>() &&
+			    children[i].position.z < camset.orthoZero &&
+				children[i].name != "ProceduralForegroundContainer")
 			{
 				// Depth fraction between orthoZero and orthoBack, e.g. z halfway between gives
 				// 0.5, so half the spare box width or height becomes parallax travel.
-				float num = (camset.orthoZero - list[i].position.z) / (camset.orthoBack - camset.orthoZero);
-				float num2 = num * (this.width - vector.x);
-				float num3 = num * (this.height - vector.y);
+				float depth = (camset.orthoZero - children[i].position.z) / (camset.orthoBack - camset.orthoZero);
+				float travelX = depth * (this.width - viewSize.x);
+				float travelY = depth * (this.height - viewSize.y);
 				// The axis with more spare travel decides which local offset the container keeps
 				// and which ratio drives the scale.
-				bool isMorePalletful = num2 > num3;
+				bool moreTravelX = travelX > travelY;
 
-				GameObject gameObject = new GameObject("ProceduralForegroundContainer");
-				gameObject.transform.SetParent(base.transform);
-				gameObject.transform.localPosition = new Vector3(0f, 0f, list[i].position.z);
-				gameObject.transform.localPosition += (isMorePalletful ? new Vector3(0f, list[i].localPosition.y, 0f) : new Vector3(list[i].localPosition.x, 0f, 0f));
-				list[i].SetParent(gameObject.transform);
+				GameObject container = new GameObject("ProceduralForegroundContainer");
+				container.transform.SetParent(base.transform);
+				container.transform.localPosition = new Vector3(0f, 0f, children[i].position.z);
+				container.transform.localPosition += (moreTravelX ? new Vector3(0f, children[i].localPosition.y, 0f) : new Vector3(children[i].localPosition.x, 0f, 0f));
+				children[i].SetParent(container.transform);
 
 				// Scale grows with travel relative to box size, plus 10% margin; a travel ratio of
 				// 0.2 gives scale 1.22 so edges stay covered while shifting.
-				float num4 = isMorePalletful ? (num2 / this.width) : (num3 / this.height);
-				float num5 = .1f;
-				gameObject.transform.localScale = Vector3.one * (1f + num4 * (1f + num5));
+				float travelRatio = moreTravelX ? (travelX / this.width) : (travelY / this.height);
+				float margin = .1f;
+				container.transform.localScale = Vector3.one * (1f + travelRatio * (1f + margin));
 			}
 		}
 		// Origins are captured after reparenting, so they are the world positions of the grouped
 		// children.
 		this.parallaxObjects = this.GetParallaxObjects();
 		this.parallaxOrigins = new List<Vector3>();
-		foreach (Transform current in this.parallaxObjects)
+		foreach (Transform parallaxObject in this.parallaxObjects)
 		{
-			this.parallaxOrigins.Add(current.position);
+			this.parallaxOrigins.Add(parallaxObject.position);
 		}
 
 		// Every child starts inactive; CheckActive and the camera turn them on later.
-		foreach (Transform current2 in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			current2.gameObject.SetActive(false);
+			child.gameObject.SetActive(false);
 		}
 		this.min = new Vector2(this.center.x - this.width / 2f, this.center.y - this.height / 2f);
 		this.max = new Vector2(this.center.x + this.width / 2f, this.center.y + this.height / 2f);
@@ -155,23 +155,23 @@ public class ScreenBox : MonoBehaviour
 
 	private List<Transform> GetParallaxObjects()
 	{
-		List<Transform> list = new List<Transform>();
-		foreach (Transform transform in base.transform)
+		List<Transform> objects = new List<Transform>();
+		foreach (Transform child in base.transform)
 		{
-			if (transform is RectTransform)
+			if (child is RectTransform)
 			{
 				continue;
 			}
-			if (transform.tag == "ParallaxGroup")
+			if (child.tag == "ParallaxGroup")
 			{
-				list.AddRange(this.RecursiveAdd(transform));
+				objects.AddRange(this.RecursiveAdd(child));
 			}
 			else
 			{
-				list.Add(transform);
+				objects.Add(child);
 			}
 		}
-		return list;
+		return objects;
 	}
 
 	/// <summary>
@@ -179,24 +179,23 @@ public class ScreenBox : MonoBehaviour
 	/// </summary>
 	private List<Transform> RecursiveAdd(Transform t)
 	{
-		List<Transform> list = new List<Transform>();
-		foreach (object obj in t)
+		List<Transform> objects = new List<Transform>();
+		foreach (Transform child in t)
 		{
-			Transform transform = (Transform)obj;
-			if (transform is RectTransform)
+			if (child is RectTransform)
 			{
 				continue;
 			}
-			if (transform.childCount > 0 && transform.tag == "ParallaxGroup")
+			if (child.childCount > 0 && child.tag == "ParallaxGroup")
 			{
-				list.AddRange(this.RecursiveAdd(transform));
+				objects.AddRange(this.RecursiveAdd(child));
 			}
 			else
 			{
-				list.Add(transform);
+				objects.Add(child);
 			}
 		}
-		return list;
+		return objects;
 	}
 
 	private void Update()
@@ -216,7 +215,7 @@ public class ScreenBox : MonoBehaviour
 	/// </summary>
 	private void CheckActive()
 	{
-		bool flag = false;
+		bool anyInside = false;
 		for (int i = 0; i < GameMaster.Instance.frameActivators.Count; i++)
 		{
 			if (GameMaster.Instance.frameActivators[i].position.x > this.min.x)
@@ -227,7 +226,7 @@ public class ScreenBox : MonoBehaviour
 					{
 						if (GameMaster.Instance.frameActivators[i].position.y < this.max.y)
 						{
-							flag = true;
+							anyInside = true;
 							if (GameMaster.Instance.frameActivators[i] == NewPlayer.Instance.transform)
 							{
 								if (CameraMovement.c.active == this)
@@ -252,7 +251,7 @@ public class ScreenBox : MonoBehaviour
 			}
 		}
 		// Colliders are disabled only when no activator at all is inside this box.
-		if (!flag && this.collidersActive)
+		if (!anyInside && this.collidersActive)
 		{
 			this.collidersActive = false;
 			this.SetColliders(base.transform, false);
@@ -269,27 +268,26 @@ public class ScreenBox : MonoBehaviour
 		{
 			enabled = true;
 		}
-		foreach (object obj in t)
+		foreach (Transform child in t)
 		{
-			Transform transform = (Transform)obj;
 			// Breakables, chains and bosses manage their own active state and are left untouched,
 			// children included.
-			if (!transform.GetComponent<Breakable>() &&
-			    !transform.GetComponent<Chain>() &&
-			    !transform.GetComponent<BossBase>())
+			if (!child.GetComponent<Breakable>() &&
+			    !child.GetComponent<Chain>() &&
+			    !child.GetComponent<BossBase>())
 			{
-				if (transform.childCount > 0)
+				if (child.childCount > 0)
 				{
 					// Nested children are always enabled; only the outer object's active state
 					// follows the request.
-					this.SetColliders(transform, true);
+					this.SetColliders(child, true);
 				}
-				if (transform.GetComponent<ScreenChangeAction>() ||
+				if (child.GetComponent<ScreenChangeAction>() ||
 				    // has a collider
-				    transform.GetComponent<Collider2D>() ||
-				    transform.GetComponentInChildren<Collider2D>())
+				    child.GetComponent<Collider2D>() ||
+				    child.GetComponentInChildren<Collider2D>())
 				{
-					transform.gameObject.SetActive(enabled);
+					child.gameObject.SetActive(enabled);
 				}
 			}
 		}
@@ -301,28 +299,28 @@ public class ScreenBox : MonoBehaviour
 	/// </summary>
 	private void AddScreenLocks()
 	{
-		float[] array = new float[]
+		float[] offsetsX = new float[]
 		{
 			0f,
 			this.width / 2f + 1f,
 			0f,
 			this.width / -2f - 1f
 		};
-		float[] array2 = new float[]
+		float[] offsetsY = new float[]
 		{
 			this.height / 2f + 1f,
 			0f,
 			this.height / -2f - 1f,
 			0f
 		};
-		float[] array3 = new float[]
+		float[] widths = new float[]
 		{
 			this.width + 4f,
 			2f,
 			this.width + 4f,
 			2f
 		};
-		float[] array4 = new float[]
+		float[] heights = new float[]
 		{
 			2f,
 			this.height + 4f,
@@ -331,11 +329,11 @@ public class ScreenBox : MonoBehaviour
 		};
 		for (int i = 0; i < 4; i++)
 		{
-			BoxCollider2D boxCollider2D = base.gameObject.AddComponent<BoxCollider2D>();
-			boxCollider2D.offset = new Vector2(array[i], array2[i]);
-			boxCollider2D.size = new Vector2(array3[i], array4[i]);
-			boxCollider2D.enabled = false;
-			this.locks.Add(boxCollider2D);
+			BoxCollider2D lockCollider = base.gameObject.AddComponent<BoxCollider2D>();
+			lockCollider.offset = new Vector2(offsetsX[i], offsetsY[i]);
+			lockCollider.size = new Vector2(widths[i], heights[i]);
+			lockCollider.enabled = false;
+			this.locks.Add(lockCollider);
 		}
 	}
 
