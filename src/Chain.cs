@@ -87,8 +87,8 @@ public class Chain : MonoBehaviour
         attached = true;
         playerAttachIndex = nodeIndex;
 
-        List<ChainNode> andor = new List<ChainNode>();
-        List<ChainNode> candy = new List<ChainNode>();
+        List<ChainNode> upperNodes = new List<ChainNode>();
+        List<ChainNode> lowerNodes = new List<ChainNode>();
 
         NewPlayer.Instance.outOfControl = false;
         NewPlayer.Instance.onSkateboard = false;
@@ -103,13 +103,12 @@ public class Chain : MonoBehaviour
         {
             // Nodes above the grab point hang between anchor and player; the rest hang below the
             // player.
-            if (i < nodeIndex) { andor.Add(allNodes[i]); }
-            else { candy.Add(allNodes[i]); }
+            if (i < nodeIndex) { upperNodes.Add(allNodes[i]); }
+            else { lowerNodes.Add(allNodes[i]); }
         }
 
-        Transform oldAnchor = transform;
-        SetupChain(andor, oldAnchor, 0, NewPlayer.Instance.transform);
-        SetupChain(candy, NewPlayer.Instance.transform, radius);
+        SetupChain(upperNodes, transform, 0, NewPlayer.Instance.transform);
+        SetupChain(lowerNodes, NewPlayer.Instance.transform, radius);
     }
 
     public void DetachPlayer()
@@ -205,13 +204,13 @@ public class Chain : MonoBehaviour
             
             // Clamping makes the end nodes use themselves as one neighbour, so they still get a
             // direction.
-            int antiNode = Mathf.Clamp(i-1, 0, connectedNodes - 1);
-            int pronode = Mathf.Clamp(i + 1, 0, connectedNodes - 1);
+            int prevNode = Mathf.Clamp(i-1, 0, connectedNodes - 1);
+            int nextNode = Mathf.Clamp(i + 1, 0, connectedNodes - 1);
 
-            Vector2 angle = allNodes[antiNode].transform.position - allNodes[pronode].transform.position;
-            float angle2 = Mathf.Atan2(angle.y, angle.x) * Mathf.Rad2Deg - 90;
-            allNodes[i].transform.eulerAngles = new Vector3 (0f, 0f, angle2);
-            if (playerAttachIndex > -1) { allNodes[playerAttachIndex - 1].transform.eulerAngles = new Vector3(0f, 0f, angle2); }
+            Vector2 direction = allNodes[prevNode].transform.position - allNodes[nextNode].transform.position;
+            float angle = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg - 90;
+            allNodes[i].transform.eulerAngles = new Vector3 (0f, 0f, angle);
+            if (playerAttachIndex > -1) { allNodes[playerAttachIndex - 1].transform.eulerAngles = new Vector3(0f, 0f, angle); }
         }
 
         UpdateLine();
