@@ -22,12 +22,12 @@ public class CameraSettings : MonoBehaviour
   }
 
   public void ReduceEffects() {
-    UnityStandardAssets.ImageEffects.ScreenOverlay x = GetComponent<UnityStandardAssets.ImageEffects.ScreenOverlay>();
-    UnityStandardAssets.ImageEffects.MotionBlur y = GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
-    UnityStandardAssets.ImageEffects.BloomOptimized z = GetComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
-    if (x) Destroy(x);
-    if (y) Destroy(y);
-    if (z) Destroy(z);
+    UnityStandardAssets.ImageEffects.ScreenOverlay overlay = GetComponent<UnityStandardAssets.ImageEffects.ScreenOverlay>();
+    UnityStandardAssets.ImageEffects.MotionBlur motionBlur = GetComponent<UnityStandardAssets.ImageEffects.MotionBlur>();
+    UnityStandardAssets.ImageEffects.BloomOptimized bloom = GetComponent<UnityStandardAssets.ImageEffects.BloomOptimized>();
+    if (overlay) Destroy(overlay);
+    if (motionBlur) Destroy(motionBlur);
+    if (bloom) Destroy(bloom);
   }
   private void TestFrame(Scene s, LoadSceneMode m) {
     Vector2 nPos = GameObject.Find("startingFrame").GetComponent<ScreenBox>().center;

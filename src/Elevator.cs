@@ -293,14 +293,14 @@ public class Elevator : Springer, ITriggerable {
 		}
 		// A landing counts as a jump only if a full jump's airtime has passed since the last
 		// contact. lastHit is refreshed on every step.
-		bool iCanHasJump = Time.time - lastHit > jumpDelay;
+		bool countsAsJump = Time.time - lastHit > jumpDelay;
 
 		lastHit = Time.time;
 		if (releasing) {
 			return;
 		}
 		//jump detection stuff
-		if (iCanHasJump && 
+		if (countsAsJump && 
 		    NewPlayer.Instance.velocity.y <= NewPlayer.Instance.jumpForce * Time.fixedDeltaTime * dropForceLeniency) {
 			if (activateTrigger) {
 				activateTrigger.TriggerElevator();

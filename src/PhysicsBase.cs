@@ -318,11 +318,10 @@ public class PhysicsBase : MonoBehaviour {
         for (int i = 0; i < tetherFocus.Count; i++) {
             Vector2 tetherNormal = Vector2.zero;
             Vector2 curpos = transform.position + (Vector3)boxOffset + (Vector3)add;
-            // This value is a plain distance, not a squared one. Any overshoot past the radius is
-            // pulled straight back toward the focus.
-            float distSqr = (curpos - tetherFocus[i]).magnitude;
-            if (distSqr > tetherRadius[i]) {
-                tetherNormal = (curpos - tetherFocus[i]).normalized * (distSqr - tetherRadius[i]);
+            // Any overshoot past the radius is pulled straight back toward the focus.
+            float distance = (curpos - tetherFocus[i]).magnitude;
+            if (distance > tetherRadius[i]) {
+                tetherNormal = (curpos - tetherFocus[i]).normalized * (distance - tetherRadius[i]);
                 add -= tetherNormal;
             }
         }

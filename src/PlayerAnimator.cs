@@ -160,7 +160,7 @@ public class PlayerAnimator : MonoBehaviour
 			sa.Skeleton.FlipX = NewPlayer.Instance.faceDir == -1;
 			// Cast straight down with no range limit; a miss leaves collider null, which counts as
 			// a long drop below.
-			RaycastHit2D raycastHit2D = Physics2D.Raycast(base.transform.position, Vector2.down, float.PositiveInfinity, groundLayerMask);
+			RaycastHit2D groundHit = Physics2D.Raycast(base.transform.position, Vector2.down, float.PositiveInfinity, groundLayerMask);
 			if (NewPlayer.Instance.onTether && !NewPlayer.Instance.jumping)
 			{
 				PlayAnim(0, "Swing", loop: true);
@@ -192,7 +192,7 @@ public class PlayerAnimator : MonoBehaviour
 					// Falls shorter than minFallHeight keep the ground animation, so stepping off
 					// a small ledge does not flash Jump. With minFallHeight 2, a 1.5-unit drop
 					// stays in Run or Stand.
-					if (NewPlayer.Instance.jumping || !raycastHit2D.collider || raycastHit2D.distance > minFallHeight)
+					if (NewPlayer.Instance.jumping || !groundHit.collider || groundHit.distance > minFallHeight)
 					{
 						if (NewPlayer.Instance.onSkateboard)
 						{

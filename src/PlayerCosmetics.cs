@@ -260,10 +260,10 @@ public class PlayerCosmetics : MonoBehaviour
 
 	private static void UpdateAttachments()
 	{
-		PlayerCosmetics component = NewPlayer.Instance.GetComponent<PlayerCosmetics>();
-		component.SetSword(NewPlayer.Instance.hasSword);
-		component.SetGloves(NewPlayer.Instance.hasGauntlets);
-		component.SetSkateboard(NewPlayer.Instance.hasSkateBoard);
+		PlayerCosmetics playerCosmetics = NewPlayer.Instance.GetComponent<PlayerCosmetics>();
+		playerCosmetics.SetSword(NewPlayer.Instance.hasSword);
+		playerCosmetics.SetGloves(NewPlayer.Instance.hasGauntlets);
+		playerCosmetics.SetSkateboard(NewPlayer.Instance.hasSkateBoard);
 	}
 
 	[ContextMenu("Hide All")]

@@ -66,9 +66,9 @@ public class Raycaster {
                 // crossings.
                 float bX = box.x / 2 * Mathf.Sign(direction.x);
                 float bY = box.y / 2 * Mathf.Sign(direction.y);
-                float yiIntercept = origin.y - origin.x * slope;
-                float distX = Vector2.Distance(origin, new Vector2(bX, slope * bX + yiIntercept));
-                float distY = Vector2.Distance(origin, new Vector2((bY - yiIntercept) / slope, bY));
+                float yIntercept = origin.y - origin.x * slope;
+                float distX = Vector2.Distance(origin, new Vector2(bX, slope * bX + yIntercept));
+                float distY = Vector2.Distance(origin, new Vector2((bY - yIntercept) / slope, bY));
                 distance = Mathf.Min(distX, distY);
             }
         }

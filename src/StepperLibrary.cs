@@ -90,42 +90,42 @@ public class StepperLibrary : MonoBehaviour
 
 	private void CreateParticles(StepperObject s, bool makeSlideEmitter)
 	{
-		List<BoneFollower> list = new List<BoneFollower>();
-		List<GameObject> list2 = new List<GameObject>();
+		List<BoneFollower> followers = new List<BoneFollower>();
+		List<GameObject> emitters = new List<GameObject>();
 		// Index 0 is always the step emitter and index 1 the slide emitter; the two lists stay
 		// aligned by index.
-		list.Add(s.particlePrefab.GetComponent<BoneFollower>());
-		list2.Add(Object.Instantiate(s.particlePrefab, NewPlayer.Instance.transform).gameObject);
-		list2[0].name = s.name + " Emitter";
+		followers.Add(s.particlePrefab.GetComponent<BoneFollower>());
+		emitters.Add(Object.Instantiate(s.particlePrefab, NewPlayer.Instance.transform).gameObject);
+		emitters[0].name = s.name + " Emitter";
 		if (makeSlideEmitter)
 		{
-			list.Add(s.slidePrefab.GetComponent<BoneFollower>());
-			list2.Add(Object.Instantiate(s.slidePrefab, NewPlayer.Instance.transform).gameObject);
-			list2[1].name = s.name + " Slide Emitter";
+			followers.Add(s.slidePrefab.GetComponent<BoneFollower>());
+			emitters.Add(Object.Instantiate(s.slidePrefab, NewPlayer.Instance.transform).gameObject);
+			emitters[1].name = s.name + " Slide Emitter";
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < followers.Count; i++)
 		{
 			// GetComponent here reads the prefab; if the prefab has no BoneFollower, one is added
 			// to the instance instead.
-			if (!list[i])
+			if (!followers[i])
 			{
-				list[i] = (BoneFollower)list2[i].AddComponent(typeof(BoneFollower));
+				followers[i] = (BoneFollower)emitters[i].AddComponent(typeof(BoneFollower));
 			}
 			// Follows only the position of the "Base" bone, ignoring rotation, scale and flip, so
 			// the dust stays upright at the feet.
-			list[i].skeletonRenderer = NewPlayer.Instance.transform.Find("Spine GameObject (PeteSkeleton)").GetComponent<SkeletonRenderer>();
-			list[i].boneName = "Base";
-			list[i].followBoneRotation = false;
-			list[i].followZPosition = false;
-			list[i].followLocalScale = false;
-			list[i].followSkeletonFlip = false;
+			followers[i].skeletonRenderer = NewPlayer.Instance.transform.Find("Spine GameObject (PeteSkeleton)").GetComponent<SkeletonRenderer>();
+			followers[i].boneName = "Base";
+			followers[i].followBoneRotation = false;
+			followers[i].followZPosition = false;
+			followers[i].followLocalScale = false;
+			followers[i].followSkeletonFlip = false;
 		}
-		s.stepEmitter = list2[0].GetComponent<ParticleSystem>();
+		s.stepEmitter = emitters[0].GetComponent<ParticleSystem>();
 		// The step prefab must have a child named "Step Poof Emitter".
-		s.poofEmitter = list2[0].transform.Find("Step Poof Emitter").GetComponent<ParticleSystem>();
+		s.poofEmitter = emitters[0].transform.Find("Step Poof Emitter").GetComponent<ParticleSystem>();
 		if (makeSlideEmitter)
 		{
-			s.slideEmitter = list2[1].GetComponent<ParticleSystem>();
+			s.slideEmitter = emitters[1].GetComponent<ParticleSystem>();
 		}
 	}
 }
