@@ -35,7 +35,7 @@ public class Bouncer : MonoBehaviour {
 			s.stepActions += BounceAnim;
 		}
 		if (isBouncing) {
-			// Once velocity has decayed to nearly zero, the sprite snaps back to its original
+			// Once velocity has decayed to nearly zero, the sprite snaps back to its default
 			// scale and the spring stops.
 			if (Mathf.Abs (velocity) < 0.00001f) {
 				isBouncing = false;

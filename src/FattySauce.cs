@@ -58,7 +58,7 @@ public class FattySauce : Trigger
     private IEnumerator Fall()
     {
         inCoroutine = true;
-        // Original gravity is restored and drag set to 0 once the target leaves range.
+        // defaultGrav is restored and drag set to 0 once the target leaves range.
         float defaultGrav = target.persistentForce.y;
         target.persistentForce.y = fallGrav;
         target.playerDrag = dragForce;
