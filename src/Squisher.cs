@@ -73,8 +73,6 @@ public class Squisher : Springer
         // With no ground or platform contacts the normal stays zero and the angle is 0, so
         // landing on flat ground (90) is a sharp change.
         if (colInc > 0) avgNormal /= colInc;
-        float angle = Mathf.Atan2(avgNormal.y, avgNormal.x) * Mathf.Rad2Deg;
-
-        return angle;
+        return Mathf.Atan2(avgNormal.y, avgNormal.x) * Mathf.Rad2Deg;
     }
 }
