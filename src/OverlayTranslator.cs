@@ -31,34 +31,34 @@ public class OverlayTranslator : MonoBehaviour
 			{
 				break;
 			}
-			string text = Localization.loadedOverlays[fileName][i].Replace("\\n", "\n");
+			string line = Localization.loadedOverlays[fileName][i].Replace("\\n", "\n");
 			// Text prefixed with [SP] is letter-spaced; the prefix itself is dropped.
-			if (text.StartsWith("[SP]"))
+			if (line.StartsWith(SPACEOUT))
 			{
-				text = SpaceOut(text.Substring("[SP]".Length));
+				line = SpaceOut(line.Substring(SPACEOUT.Length));
 			}
-			textObjects[i].text = text;
+			textObjects[i].text = line;
 		}
 		ResizeFlourish();
 	}
 
 	private void ResizeFlourish()
 	{
-		Transform transform = base.transform.Find("GetItem");
-		if ((bool)transform)
+		Transform getItem = transform.Find("GetItem");
+		if (getItem)
 		{
-			flourishLeft = transform.Find("Flourish Left");
-			flourishRight = transform.Find("Flourish Right");
+			flourishLeft = getItem.Find("Flourish Left");
+			flourishRight = getItem.Find("Flourish Right");
 		}
-		if ((bool)flourishLeft && (bool)flourishRight)
+		if (flourishLeft && flourishRight)
 		{
 			// Flourishes sit 300 units beyond each half of the first text's preferred width, so a
 			// 400-wide title puts them at ±500.
-			float num = textObjects[0].preferredWidth / 2f + 300f;
-			Vector3 localPosition = flourishLeft.localPosition;
-			Vector3 localPosition2 = flourishRight.localPosition;
-			flourishLeft.localPosition = new Vector3(-1f * num, localPosition.y, localPosition.z);
-			flourishRight.localPosition = new Vector3(num, localPosition2.y, localPosition2.z);
+			float offset = textObjects[0].preferredWidth / 2f + flourishPadding;
+			Vector3 leftPosition = flourishLeft.localPosition;
+			Vector3 rightPosition = flourishRight.localPosition;
+			flourishLeft.localPosition = new Vector3(-1f * offset, leftPosition.y, leftPosition.z);
+			flourishRight.localPosition = new Vector3(offset, rightPosition.y, rightPosition.z);
 		}
 	}
 
@@ -67,15 +67,15 @@ public class OverlayTranslator : MonoBehaviour
 	/// </summary>
 	private string SpaceOut(string input)
 	{
-		string text = string.Empty;
+		string spaced = string.Empty;
 		for (int i = 0; i < input.Length; i++)
 		{
-			text += input.Substring(i, 1);
+			spaced += input.Substring(i, 1);
 			if (i < input.Length - 1 && input.Substring(i, 1) != " ")
 			{
-				text += " ";
+				spaced += " ";
 			}
 		}
-		return text;
+		return spaced;
 	}
 }
