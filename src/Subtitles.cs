@@ -16,32 +16,32 @@ public class Subtitles : MonoBehaviour
 	private void GetSubs()
 	{
 		subDict = new Dictionary<int, string>();
-		string[,] array = CsvParser.Parse(subtitlesCSV);
+		string[,] values = CsvParser.Parse(subtitlesCSV);
 		// Falls back to column 1 when the current language has no header column.
-		int num = 1;
-		for (int i = 0; i < array.GetLength(1); i++)
+		int langIndex = 1;
+		for (int i = 0; i < values.GetLength(1); i++)
 		{
-			if (array[0, i].Equals(Localization.currentLanguage.ToString()))
+			if (values[0, i].Equals(Localization.currentLanguage.ToString()))
 			{
-				num = i;
+				langIndex = i;
 				break;
 			}
 		}
-		for (int j = 1; j < array.GetLength(0); j++)
+		for (int j = 1; j < values.GetLength(0); j++)
 		{
-			int result = -1;
-			if (!int.TryParse(array[j, 0], out result))
-				result = -1;
-			string text = array[j, num];
+			int second = -1;
+			if (!int.TryParse(values[j, 0], out second))
+				second = -1;
+			string line = values[j, langIndex];
 			// Empty cells reuse column 1's text; rows with a non-numeric id are skipped, and a
 			// duplicate id throws.
-			if (text.Length < 1)
+			if (line.Length < 1)
 			{
-				text = array[j, 1];
+				line = values[j, 1];
 			}
-			if (result != -1)
+			if (second != -1)
 			{
-				subDict.Add(result, text.Replace("\\n", "\n"));
+				subDict.Add(second, line.Replace("\\n", "\n"));
 			}
 		}
 	}
