@@ -43,17 +43,17 @@ public class SceneHandler : MonoBehaviour
 	private void OnEnable()
 	{
 		SetTriggersStartPos();
-		if (!(FadeLoader.fl.activeScene == base.name))
+		if (FadeLoader.fl.activeScene != base.name)
 		{
 			return;
 		}
-		if ((bool)snapshot)
+		if (snapshot)
 		{
 			snapshot.TransitionTo(0f);
 			Debug.Log("Set snapshot to " + snapshot.name);
 		}
 		FadeLoader.fl.hideHealth = hideHealth;
-		if ((bool)GameMaster.Instance.health)
+		if (GameMaster.Instance.health)
 		{
 			GameMaster.Instance.health.gameObject.SetActive(!hideHealth);
 			if (!hideHealth)
@@ -67,7 +67,7 @@ public class SceneHandler : MonoBehaviour
 			NewPlayer.Instance.GetComponentInChildren<Spine.Unity.SkeletonAnimation>().skeleton.SetSkin((Spine.Skin)null);
 			NewPlayer.Instance.GetComponentInChildren<Spine.Unity.SkeletonAnimation>().skeleton.SetSkin(newPlayerSkin);
 		}
-		if ((bool)startCutsceneTrigger)
+		if (startCutsceneTrigger)
 		{
 			StartCoroutine(CutsceneCheck());
 		}
@@ -84,10 +84,10 @@ public class SceneHandler : MonoBehaviour
 	{
 		if (!setTriggers)
 		{
-			Trigger[] componentsInChildren = base.gameObject.GetComponentsInChildren<Trigger>(true);
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			Trigger[] triggers = base.gameObject.GetComponentsInChildren<Trigger>(true);
+			for (int i = 0; i < triggers.Length; i++)
 			{
-				componentsInChildren[i].SetStartPos();
+				triggers[i].SetStartPos();
 			}
 			setTriggers = true;
 		}
