@@ -212,15 +212,15 @@ public class OldInputHandler : MonoBehaviour
 	{
 		for (int i = 0; i < Input.touchCount; i++)
 		{
-			if (Input.touches[i].position.x < (float)Screen.width / 2f)
+			if (Input.touches[i].position.x < Screen.width / 2f)
 			{
 				if (OldInputHandler.moveFinger > -1)
 				{
 					if (Input.touches[i].fingerId == OldInputHandler.moveFinger)
 					{
-						float num = (float)Screen.width / 32f;
-						float num2 = Mathf.Min(num, Input.touches[i].position.x - OldInputHandler.movePoint.x);
-						return Mathf.Round(num2 / num);
+						float step = Screen.width / 32f;
+						float offset = Mathf.Min(step, Input.touches[i].position.x - OldInputHandler.movePoint.x);
+						return Mathf.Round(offset / step);
 					}
 					continue;
 				}
@@ -242,17 +242,17 @@ public class OldInputHandler : MonoBehaviour
 	{
 		for (int i = 0; i < Input.touchCount; i++)
 		{
-			if (Input.touches[i].position.x > (float)Screen.width / 2f)
+			if (Input.touches[i].position.x > Screen.width / 2f)
 			{
 				if (OldInputHandler.actionFinger > -1)
 				{
 					if (Input.touches[i].fingerId == OldInputHandler.actionFinger)
 					{
-						if ((float)OldInputHandler.jumpThreshold < Input.touches[i].deltaPosition.y)
+						if (OldInputHandler.jumpThreshold < Input.touches[i].deltaPosition.y)
 						{
 							return 1;
 						}
-						if (Input.touches[i].deltaPosition.y < (float)(-OldInputHandler.jumpThreshold))
+						if (Input.touches[i].deltaPosition.y < -OldInputHandler.jumpThreshold)
 						{
 							return -1;
 						}
