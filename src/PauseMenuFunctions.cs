@@ -136,7 +136,7 @@ public class PauseMenuFunctions : BaseMenuFunctions
                     }
                 }
 
-                if (slide == 1)//If on Album screen when switching sets, the card is re-enabled once the screen slide animation ends
+                if (slide == CARD)//If on Album screen when switching sets, the card is re-enabled once the screen slide animation ends
                 {
                     // Changes the selection before moving it, so the previously selected index
                     // must be valid. The backing field starts at 0, and OnEnable and DisableMenu
@@ -521,7 +521,7 @@ public class PauseMenuFunctions : BaseMenuFunctions
     {
         // The target panel is clamped to -1..1, so pressing a tab again past the outer panel does
         // nothing.
-        int subMenu = Mathf.Clamp(animator.GetInteger(SLIDE) + dir, -1, 1);
+        int subMenu = Mathf.Clamp(animator.GetInteger(SLIDE) + dir, SONG, CARD);
 
         if (subMenu == slide)
         {
@@ -529,11 +529,11 @@ public class PauseMenuFunctions : BaseMenuFunctions
         }
 
         slide = subMenu;
-        mh.SetButtons(slide == 0);
+        mh.SetButtons(slide == HOME);
 
         // Leaving a panel resets its selection. Entering it delays input and, for the album,
         // refreshes every card's sprite and star.
-        if (slide != 1)
+        if (slide != CARD)
         {
             cardSet = 0;
             cardSelected = 0;
@@ -545,7 +545,7 @@ public class PauseMenuFunctions : BaseMenuFunctions
             CheckAllCards();
         }
 
-        if (slide != -1)
+        if (slide != SONG)
         {
             songSelected = 0;
         }
