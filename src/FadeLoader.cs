@@ -529,20 +529,20 @@ public class FadeLoader : MonoBehaviour {
         fl.StartCoroutine(FadeToCoroutine(fadeIn, fadeTime, startColor));
     }
 
-    public static IEnumerator FadeToCoroutine(bool fadeIn, float fT, Color sC) {
-        float sT = Time.time;
-        float sA = fadeIn ? 1 : 0;
-        float eA = fadeIn ? 0 : 1;
+    public static IEnumerator FadeToCoroutine(bool fadeIn, float fadeTime, Color startColor) {
+        float startTime = Time.time;
+        float startAlpha = fadeIn ? 1 : 0;
+        float endAlpha = fadeIn ? 0 : 1;
 
-        fl.fader.color = sC;
+        fl.fader.color = startColor;
 
-        while (Time.time - sT < fT) {
-            // Interpolates between the start and end alpha; fading in at half of fT gives alpha
-            // 0.5.
-            SetA(fl.fader, sA + ((Time.time - sT) / fT) * (eA - sA));
+        while (Time.time - startTime < fadeTime) {
+            // Interpolates between the start and end alpha; fading in at half of fadeTime gives
+            // alpha 0.5.
+            SetA(fl.fader, startAlpha + ((Time.time - startTime) / fadeTime) * (endAlpha - startAlpha));
             yield return null;
         }
-        SetA(fl.fader, eA);
+        SetA(fl.fader, endAlpha);
     }
 
     /// <summary>
