@@ -101,9 +101,9 @@ public class LoadScene : MonoBehaviour {
 		loadToMain = toMain;
 		// Without preserve, every GameObject found is destroyed before the switch.
 		if(!preserveObjects){
-			GameObject[] g = FindObjectsOfType<GameObject> ();
-			foreach (GameObject a in g) {
-				Destroy (a);
+			GameObject[] objects = FindObjectsOfType<GameObject> ();
+			foreach (GameObject go in objects) {
+				Destroy (go);
 			}
 		}else if(NewPlayer.Instance){
 			NewPlayer.Instance.RemoveAllTethers ();
