@@ -30,8 +30,7 @@ public class MainMenuIcons : MonoBehaviour {
         }
         for (int i = 0; i < deleteSaveIcons.Count; i++)
         {
-            int index = (int)InputHandler.control;
-            deleteSaveIcons[i].sprite = GameMaster.Instance.deleteSaveIcons[index];
+            deleteSaveIcons[i].sprite = GameMaster.Instance.deleteSaveIcons[(int)InputHandler.control];
         }
     }
 }
