@@ -169,7 +169,7 @@ public class GameMaster : MonoBehaviour
     }
     void Update()
     {
-        // The shown code never clears lowFPSMode, so reduced effects stay on for the session once
+        // Nothing clears lowFPSMode, so reduced effects stay on for the session once
         // engaged.
         if (!lowFPSMode && FadeLoader.fl.activeScene != TITLE)
         {
@@ -384,7 +384,7 @@ public class GameMaster : MonoBehaviour
         {
             // Keys are whole seconds of video time. Waits while the app lacks focus. If the video
             // is not playing, the remaining lines are shown one after another without waiting.
-            while (!hasFocus || (video.time < (float)keys[i] && video.isPlaying))
+            while (!hasFocus || (video.time < keys[i] && video.isPlaying))
             {
                 yield return null;
             }
