@@ -100,7 +100,7 @@ public class OldInputHandler : MonoBehaviour
 	{
 		if (Input.GetJoystickNames().Length > 0)
 		{
-			return Input.GetAxis("Horizontal") < 0f - OldInputHandler.deadzone;
+			return Input.GetAxis("Horizontal") < -OldInputHandler.deadzone;
 		}
 		return Input.GetKey(KeyCode.A) || Input.GetKey(KeyCode.LeftArrow);
 	}
@@ -122,7 +122,7 @@ public class OldInputHandler : MonoBehaviour
 			// up); outside dialogue, A acts as up.
 			if (PlayerStats.inDialogue)
 			{
-				return Input.GetAxis("Vertical") < 0f - OldInputHandler.deadzone;
+				return Input.GetAxis("Vertical") < -OldInputHandler.deadzone;
 			}
 			return Input.GetAxis("A") > 0f;
 		}
