@@ -252,7 +252,7 @@ namespace UnityEngine {
         }
 
         public static Quaternion Euler(float x, float y, float z) {
-            return AxisRotation(0, y) * AxisRotation(1, x) * AxisRotation(2, z);
+            return AxisRotation(1, y) * AxisRotation(0, x) * AxisRotation(2, z);
         }
 
         public static Quaternion Euler(Vector3 euler) {
@@ -263,8 +263,8 @@ namespace UnityEngine {
             double half = degrees * Mathf.Deg2Rad * 0.5;
             float s = (float)Math.Sin(half);
             float c = (float)Math.Cos(half);
-            if (axis == 0) return new Quaternion(0f, s, 0f, c);
-            if (axis == 1) return new Quaternion(s, 0f, 0f, c);
+            if (axis == 0) return new Quaternion(s, 0f, 0f, c);
+            if (axis == 1) return new Quaternion(0f, s, 0f, c);
             return new Quaternion(0f, 0f, s, c);
         }
 
@@ -454,20 +454,20 @@ namespace UnityEngine {
             float hToFloor = H * 6f;
             int sector = (int)Math.Floor(hToFloor);
             float t = hToFloor - sector;
-            float var1 = V * (1f - S);
-            float var2 = V * (1f - S * t);
-            float var3 = V * (1f - S * (1f - t));
+            float low = V * (1f - S);
+            float falling = V * (1f - S * t);
+            float rising = V * (1f - S * (1f - t));
 
             Color c = black;
             switch (sector) {
-                case 0: c.r = V; c.g = var3; c.b = var1; break;
-                case 1: c.r = var2; c.g = V; c.b = var1; break;
-                case 2: c.r = var1; c.g = V; c.b = var3; break;
-                case 3: c.r = var1; c.g = var2; c.b = V; break;
-                case 4: c.r = var3; c.g = var1; c.b = V; break;
-                case 5: c.r = V; c.g = var1; c.b = var2; break;
-                case 6: c.r = V; c.g = var3; c.b = var1; break;
-                case -1: c.r = V; c.g = var1; c.b = var2; break;
+                case 0: c.r = V; c.g = rising; c.b = low; break;
+                case 1: c.r = falling; c.g = V; c.b = low; break;
+                case 2: c.r = low; c.g = V; c.b = rising; break;
+                case 3: c.r = low; c.g = falling; c.b = V; break;
+                case 4: c.r = rising; c.g = low; c.b = V; break;
+                case 5: c.r = V; c.g = low; c.b = falling; break;
+                case 6: c.r = V; c.g = rising; c.b = low; break;
+                case -1: c.r = V; c.g = low; c.b = falling; break;
             }
             if (!hdr) {
                 c.r = Mathf.Clamp01(c.r);
