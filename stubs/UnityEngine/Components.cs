@@ -252,18 +252,17 @@ namespace UnityEngine {
     // ---- particles ----
     public class ParticleSystem : Component {
         int maxCount = 1000, emitted;
-        bool awakePlay = true, playing;
+        bool awakePlay = true;
         MinMaxCurve speedCurve = 5f, rateCurve = 10f;
         MinMaxGradient colorGradient = Color.white;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
-        public bool isPlaying => playing;
 
         IEnumerable<ParticleSystem> Systems(bool withChildren) =>
             withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
 
-        public void Play(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.playing = true; }
+        public void Play(bool withChildren = true) { }
         public void Clear(bool withChildren = true) { foreach (var ps in Systems(withChildren)) ps.emitted = 0; }
         public void Emit(int count) { emitted = Math.Min(emitted + Math.Max(0, count), maxCount); }
 

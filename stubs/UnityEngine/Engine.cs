@@ -498,10 +498,6 @@ namespace UnityEngine {
             coroutines.Remove(co);
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine) {
-            foreach (Coroutine co in coroutines.Where(c => c.owner == (object)owner && c.stack.Contains(routine)).ToArray()) StopCoroutine(owner, co);
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner) {
             foreach (Coroutine co in coroutines.Where(c => ReferenceEquals(c.owner, owner)).ToArray()) StopCoroutine(owner, co);
         }
@@ -514,9 +510,6 @@ namespace UnityEngine {
         internal static void CancelInvoke(MonoBehaviour target, string method) {
             invokes.RemoveAll(e => ReferenceEquals(e.target, target) && (method == null || e.method == method));
         }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            invokes.Any(e => ReferenceEquals(e.target, target) && (method == null || e.method == method));
 
         static void RunInvokes() {
             foreach (InvokeEntry e in invokes.ToArray()) {
@@ -596,7 +589,6 @@ namespace UnityEngine {
         public bool isDone => done;
         public float progress => progressValue;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public static class Time {
@@ -613,9 +605,7 @@ namespace UnityEngine {
 
     public static class Debug {
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogError(object message) => Write("Error: ", message);
-        public static void LogError(object message, Object context) => Write("Error: ", message);
         static void Write(string prefix, object message) {
             string line = prefix + message;
             Engine.Log.Add(line);

@@ -53,12 +53,10 @@ namespace UnityEngine {
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
             return (T)Engine.Clone(original, parent, true, position, rotation);
         }
-        public static Object Instantiate(Object original) => Engine.Clone(original, null, false, null, null);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Engine.FindObjects(type, false).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Engine.Typed(Engine.FindObjects(type, false), type);
     }
 
     public sealed class GameObject : Object {
@@ -68,7 +66,6 @@ namespace UnityEngine {
         internal bool isAsset;
         Transform tf;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] components) {
             this.name = name;
@@ -90,7 +87,6 @@ namespace UnityEngine {
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => !destroyed && !isAsset && activeSelfFlag && (tf.parent == null || tf.parent.gameObject.activeInHierarchy);
-        public UnityEngine.SceneManagement.Scene scene => new UnityEngine.SceneManagement.Scene(tf.root.gameObject.sceneName);
 
         public void SetActive(bool value) {
             if (activeSelfFlag == value) return;
@@ -169,15 +165,11 @@ namespace UnityEngine {
         public Transform transform => owner?.transform;
         public string tag { get => owner.tag; set => owner.tag = value; }
 
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public T[] GetComponents<T>() => owner.GetComponents<T>();
-        public Component[] GetComponents(Type type) => owner.GetComponents(type);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => owner.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => owner.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName) => owner.SendMessage(methodName);
@@ -204,21 +196,17 @@ namespace UnityEngine {
             return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
         }
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time, -1);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.Invoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute {
         public Type[] Types { get; }
         public RequireComponent(Type requiredComponent) { Types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { Types = new[] { requiredComponent, requiredComponent2 }; }
         internal bool Requires(Type t) => Types.Any(r => r != null && t.IsAssignableFrom(r));
     }
     public sealed class SerializeField : Attribute { }

@@ -20,11 +20,6 @@ namespace UnityEngine {
                 return new Bounds(c, ext * 2);
             }
         }
-        public bool OverlapPoint(Vector2 point) {
-            WorldBox(out Vector2 c, out Vector2 half, out float angle);
-            Vector2 local = Quaternion.Euler(0, 0, -angle) * (point - c);
-            return Mathf.Abs(local.x) <= half.x && Mathf.Abs(local.y) <= half.y;
-        }
         internal virtual void WorldBox(out Vector2 center, out Vector2 half, out float angle) {
             center = transform.TransformPoint(offset);
             half = Vector2.zero;
@@ -73,7 +68,6 @@ namespace UnityEngine {
         public float distance { get; set; }
         public float fraction { get; set; }
         public Vector2 centroid { get; set; }
-        public Transform transform => collider != null ? collider.transform : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -81,7 +75,6 @@ namespace UnityEngine {
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static bool queriesStartInColliders { get; set; } = true;
 
-        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) => Raycast(origin, direction, float.PositiveInfinity);
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask = DefaultRaycastLayers) =>
             RaycastAll(origin, direction, distance, layerMask).FirstOrDefault();
 
@@ -90,9 +83,6 @@ namespace UnityEngine {
 
         public static RaycastHit2D BoxCast(Vector2 origin, Vector2 size, float angle, Vector2 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
             Cast(origin, size / 2f, direction, distance, layerMask).FirstOrDefault();
-
-        public static Collider2D OverlapPoint(Vector2 point, int layerMask = DefaultRaycastLayers) =>
-            Colliders(layerMask).FirstOrDefault(c => c.OverlapPoint(point));
 
         static IEnumerable<Collider2D> Colliders(int mask) {
             Collider2D.all.RemoveAll(c => c.destroyed);

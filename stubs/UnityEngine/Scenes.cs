@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement {
         readonly string sceneName;
         internal Scene(string name) { sceneName = name; }
         public string name => sceneName;
-        public int buildIndex => Engine.BuildScenes.IndexOf(sceneName);
-        public string path => "Assets/Scenes/" + sceneName + ".unity";
         public static bool operator ==(Scene a, Scene b) => a.sceneName == b.sceneName;
         public static bool operator !=(Scene a, Scene b) => a.sceneName != b.sceneName;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -34,7 +32,6 @@ namespace UnityEngine.SceneManagement {
             op.framesLoading = 1; // Unity loads it in the next frame, after this frame's Destroy calls have run
         }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int buildIndex) => LoadSceneAsync(Engine.BuildScenes[buildIndex]);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
             var op = new AsyncOperation { sceneName = sceneName, additive = mode == LoadSceneMode.Additive };
             Engine.asyncOps.Add(op);
@@ -66,7 +63,6 @@ namespace UnityEngine {
 
     public static class Resources {
         public static Object Load(string path) => Load<Object>(path);
-        public static Object Load(string path, Type type) => Find(path, type);
         public static T Load<T>(string path) where T : Object => (T)Find(path, typeof(T));
         public static T[] LoadAll<T>(string path) where T : Object {
             var found = new List<T>();
@@ -100,22 +96,18 @@ namespace UnityEngine {
         }
     }
 
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor }
-
     public static class Application {
         public static string dataPath {
             get { Directory.CreateDirectory(Engine.DataPath); return Engine.DataPath; }
         }
         public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static void OpenURL(string url) { Engine.OpenedUrls.Add(url); }
         public static void Quit() { Engine.QuitRequested = true; }
     }
 
     public struct LayerMask {
         int mask;
-        public int value { get => mask; set => mask = value; }
         public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int i) => new LayerMask { mask = i };
         public static int NameToLayer(string layerName) => Array.IndexOf(Engine.Layers, layerName);

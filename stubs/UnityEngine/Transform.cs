@@ -37,9 +37,7 @@ namespace UnityEngine {
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentTf == null ? localScl : Vector3.Scale(parentTf.lossyScale, localScl);
 
-        public Vector3 right { get => rotation * Vector3.right; }
         public Vector3 up { get => rotation * Vector3.up; }
-        public Vector3 forward { get => rotation * Vector3.forward; }
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p) {
@@ -97,7 +95,6 @@ namespace UnityEngine {
         }
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
     }
