@@ -34,10 +34,8 @@ namespace Spine {
     }
 
     public class AnimationStateData {
-        readonly Dictionary<(string, string), float> mixes = new Dictionary<(string, string), float>();
         public AnimationStateData(SkeletonData skeletonData) { }
-        public void SetMix(string fromName, string toName, float duration) { mixes[(fromName, toName)] = duration; }
-        /// <summary>Not part of Spine: reads back a mix set by SetMix (0 when none was set).</summary>
+        public void SetMix(string fromName, string toName, float duration) { }
     }
 
     public class AnimationState {
