@@ -92,12 +92,12 @@ namespace UnityEngine {
         }
 
         static void Flush() {
-            var list = deferred.ToList();
+            var pending = deferred.ToList();
             deferred.Clear();
-            foreach (GameObject go in list) {
+            foreach (GameObject go in pending) {
                 if (go && go.transform.parent == null) Sync(go);
             }
-            foreach (GameObject go in list) {
+            foreach (GameObject go in pending) {
                 if (go && go.transform.parent != null) Sync(go);
             }
         }
@@ -222,10 +222,10 @@ namespace UnityEngine {
 
         /// <summary>An array of the element type asked for, as Unity returns it.</summary>
         internal static Object[] Typed(IEnumerable<Object> found, Type type) {
-            Object[] list = found.ToArray();
-            Array arr = Array.CreateInstance(type, list.Length);
-            Array.Copy(list, arr, list.Length);
-            return (Object[])arr;
+            Object[] items = found.ToArray();
+            Array typed = Array.CreateInstance(type, items.Length);
+            Array.Copy(items, typed, items.Length);
+            return (Object[])typed;
         }
 
         public static IEnumerable<Object> FindAll(Type type) {
@@ -466,10 +466,10 @@ namespace UnityEngine {
                     if (co.stack.Count == 0) co.done = true;
                     continue;
                 }
-                object y = top.Current;
-                if (y is IEnumerator nested) { co.stack.Push(nested); continue; }
-                if (y is WaitForSeconds w) co.resumeAt = time + w.seconds;
-                co.wait = y ?? Coroutine.NextFrame;
+                object yielded = top.Current;
+                if (yielded is IEnumerator nested) { co.stack.Push(nested); continue; }
+                if (yielded is WaitForSeconds w) co.resumeAt = time + w.seconds;
+                co.wait = yielded ?? Coroutine.NextFrame;
                 co.waitFrame = frameCount;
                 break;
             }

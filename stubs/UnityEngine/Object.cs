@@ -133,12 +133,12 @@ namespace UnityEngine {
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Engine.Collect(this, type, true, includeInactive, false).ToArray();
         public T GetComponentInParent<T>() => GetComponentsInParent<T>(false).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) {
-            var list = new List<T>();
+            var found = new List<T>();
             for (Transform t = tf; t != null; t = t.parent) {
                 if (!includeInactive && !t.gameObject.activeInHierarchy) continue;
-                list.AddRange(t.gameObject.components.Where(c => c is T && !c.destroyed).Cast<T>());
+                found.AddRange(t.gameObject.components.Where(c => c is T && !c.destroyed).Cast<T>());
             }
-            return list.ToArray();
+            return found.ToArray();
         }
 
         public void SendMessage(string methodName) => Engine.Send(this, methodName);
